@@ -1,8 +1,4 @@
-using BelroLia.Interfaces.DataAccess;
-using BelroLia.Interfaces.DataAccess.BACNetProperties;
-using BelroLia.Interfaces.DataAccess.Sampling;
 using BelroLia.Model;
-using BelroLia.Model.BacNetProperties;
 using BelroLia.Model.DataObjects;
 using BelroLia.Model.Users;
 using System;
