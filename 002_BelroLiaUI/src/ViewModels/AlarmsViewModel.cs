@@ -11,7 +11,6 @@ using BelroLia.Model.DataObjects;
 using BelroLia.UI.Communications.Serial.UsbSerial;
 using BelroLia.UI.DataServices;
 using BelroLia.UI.Event;
-using BelroLia.UI.Util.ExtensionMethods;
 using BelroLia.UI.UtilityFunctions;
 using BelroLia.UI.Views.Services;
 using Prism.Commands;

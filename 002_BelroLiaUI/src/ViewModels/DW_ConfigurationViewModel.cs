@@ -6,7 +6,6 @@ using BelroLia.UI.Views.Services;
 using Autofac;
 using Prism.Commands;
 using Prism.Events;
-using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;

@@ -1,7 +1,6 @@
 using BelroLia.UI.Communications.Serial.UsbSerial;
 using BelroLia.UI.DataServices;
 using BelroLia.UI.Event;
-using BelroLia.UI.Resource;
 using BelroLia.UI.UtilityFunctions;
 using BelroLia.UI.Views.Services;
 using Prism.Commands;

@@ -1,6 +1,5 @@
 using BelroLia.Model;
 using BelroLia.Model.DataObjects;
-using BelroLia.UI.Communications.Serial.SerialComms;
 using BelroLia.UI.Communications.Serial.UsbSerial;
 using BelroLia.UI.DataServices;
 using BelroLia.UI.Event;

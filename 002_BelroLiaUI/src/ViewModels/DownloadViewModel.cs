@@ -593,7 +593,7 @@ namespace BelroLia.UI.ViewModels
             }
             await _usbSerialComms.DownloadCompleteAsync(_fileBytes);
 
-            while (_count < 100 && (PortNumber != null && _commsDataService.GetResponse(PortNumber)))
+            while (_count < 100 && (PortNumber != null && !_commsDataService.GetResponse(PortNumber)))
             {
                 await Task.Delay(100);
                 _count += 1;

@@ -1,6 +1,5 @@
 using BelroLia.Model.DataObjects;
 using BelroLia.UI.DataServices;
-using BelroLia.UI.Enums;
 using BelroLia.UI.Event;
 using BelroLia.UI.UtilityFunctions;
 using BelroLia.UI.Views.Services;

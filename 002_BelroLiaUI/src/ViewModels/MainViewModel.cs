@@ -607,7 +607,7 @@ namespace BelroLia.UI.ViewModels
             {
                 if (_unitViewModel == null)
                 {
-                    _unitViewModel = new UnitViewModel(_deviceDataService, _commsDataService, _messageDialogService, _eventAggregator, SerialPort, port, alarmsTab: true);
+                    _unitViewModel = new UnitViewModel(_deviceDataService, _commsDataService, _messageDialogService, _eventAggregator, SerialPort, port, showAlarms: true);
 
                 }
                 ViewModel = _unitViewModel;
@@ -726,6 +726,7 @@ namespace BelroLia.UI.ViewModels
             ResetViews();
             if (!_configHasChanges)
             {
+                Views.HelpView.Process(Model);
                 if (_helpViewModel == null)
                 {
                     _helpViewModel = new HelpViewModel(_deviceDataService, _commsDataService, _messageDialogService, _eventAggregator);
@@ -1398,7 +1399,7 @@ namespace BelroLia.UI.ViewModels
             // opens on that tab.
             if (_toolsViewModel == null)
             {
-                _toolsViewModel = new ToolsViewModel(_deviceDataService, _commsDataService, _messageDialogService, _eventAggregator, SerialPort, portNumber, bootLoadTab: true);
+                _toolsViewModel = new ToolsViewModel(_deviceDataService, _commsDataService, _messageDialogService, _eventAggregator, SerialPort, portNumber, showDownload: true);
                 ViewModel = _toolsViewModel;
             }
             else
@@ -1701,7 +1702,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 // Maps each name in _dataPoints to its address in the loaded table. Names not
                 // found are left out, and later lookups treat a missing key as address 0.
-                CreatePointList(_dataPoints, out _activePoints);
+                CreatePointList(_dataPoints, ref _activePoints);
                 return true;
             }
             catch (Exception ex)

@@ -1,7 +1,6 @@
 using BelroLia.Model.DataObjects;
 using BelroLia.UI.Communications.Serial.UsbSerial;
 using BelroLia.UI.DataServices;
-using BelroLia.UI.Native;
 using BelroLia.UI.UtilityFunctions;
 using BelroLia.UI.Views.Services;
 using Prism.Commands;

@@ -1,12 +1,10 @@
 using BelroLia.Model.Users;
-using BelroLia.UI.CustomControls.WPFCustomMessageBox;
 using BelroLia.UI.DataServices;
 using BelroLia.UI.Event;
 using BelroLia.UI.UtilityFunctions;
 using BelroLia.UI.Views.Services;
 using Prism.Commands;
 using Prism.Events;
-using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -4,7 +4,6 @@ namespace BelroLia.UI.ViewModels
     using BelroLia.UI.DataServices;
     using BelroLia.UI.Event;
     using BelroLia.UI.Views.Services;
-    using BelroLia.UI.Views.ToolsViews;
     using Prism.Commands;
     using Prism.Events;
     using System;

@@ -10,8 +10,6 @@ using System.Windows.Input;
 using System.Timers;
 using BelroLia.UI.Communications.Serial;
 using BelroLia.UI.Communications.Serial.UsbSerial;
-using BelroLia.Resources;
-using BelroLia.UI.Resources;
 using System.Windows;
 using BelroLia.Model.DataObjects;
 

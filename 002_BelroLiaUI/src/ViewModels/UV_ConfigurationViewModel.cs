@@ -1,6 +1,5 @@
 using Prism.Commands;
 using Prism.Events;
-using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -11,7 +10,6 @@ using BelroLia.Model.DataObjects;
 using BelroLia.UI.Communications.Serial.UsbSerial;
 using BelroLia.UI.DataServices;
 using BelroLia.UI.Event;
-using BelroLia.UI.Services;
 using BelroLia.UI.UtilityFunctions;
 using BelroLia.UI.Views.Services;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using BelroLia.Model.DataObjects;
-using BelroLia.UI.Communications.Serial.Protocol;
 using BelroLia.UI.Communications.Serial.UsbSerial;
 using BelroLia.UI.DataServices;
 using BelroLia.UI.Event;

@@ -1,5 +1,4 @@
 using BelroLia.Model.DataObjects;
-using BelroLia.Model.ReadOnlyCollections;
 using BelroLia.UI.DataServices;
 using BelroLia.UI.Event;
 using BelroLia.UI.UtilityFunctions;

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using Prism.Commands;
 using BelroLia.UI.DataServices;
 using BelroLia.UI.Event;
-using BelroLia.UI.Models;
 
 using BelroLia.UI.Communications.Serial.UsbSerial;
 using BelroLia.UI.UtilityFunctions;

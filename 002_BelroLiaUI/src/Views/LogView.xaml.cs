@@ -2,13 +2,11 @@ using System;
 using System.Windows.Controls;
 using System.Windows;
 using BelroLia.UI.UtilityFunctions;
-using BelroLia.Properties;
 using BelroLia.Model;
 using BelroLia.UI.ViewModels;
 using BelroLia.DataAccess;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using BelroLia.UI.Constant;
 using System.Management;
 using System.Data.SqlClient;
 
