@@ -182,18 +182,24 @@ namespace BelroLia.Tests.Comms
             await ping;
             Assert.Equal(DeviceState.BootLoader, link.Device.GetDeviceState());
 
+            Assert.True(await DownloadsAsync(link, image));
+            image[0] ^= 0xFF;
+            Assert.False(await DownloadsAsync(link, image));
+        }
+
+        /// <summary>
+        /// Sends the image as DownloadViewModel does: request, 512-byte blocks, complete; true when
+        /// the boot loader accepts the whole image.
+        /// </summary>
+        private static async Task<bool> DownloadsAsync(UnitLink link, byte[] image)
+        {
             Assert.True(await SendsAccepted(link, () => link.Comms.DownloadRequestAsync()));
             for (int block = 0; block * 512 < image.Length; block++)
             {
                 byte[] part = image.Skip(block * 512).Take(512).ToArray();
                 Assert.True(await SendsAccepted(link, () => link.Comms.DownloadBlocksAsync(part, (byte)block)));
             }
-            Assert.True(await SendsAccepted(link, () => link.Comms.DownloadCompleteAsync(image)));
-
-            image[0] ^= 0xFF;
-            Assert.True(await SendsAccepted(link, () => link.Comms.DownloadRequestAsync()));
-            Assert.True(await SendsAccepted(link, () => link.Comms.DownloadBlocksAsync(image, 0)));
-            Assert.False(await SendsAccepted(link, () => link.Comms.DownloadCompleteAsync(image)));
+            return await SendsAccepted(link, () => link.Comms.DownloadCompleteAsync(image));
         }
 
         /// <summary>
@@ -211,7 +217,7 @@ namespace BelroLia.Tests.Comms
         }
 
         [Fact]
-        public async Task ASilentUnitFailsTheConnectionAndLaterReads()
+        public async Task ASilentUnitFailsTheConnection()
         {
             using var link = new UnitLink(table: null);
             var error = link.Next<DisconnectOnError>();
@@ -219,12 +225,19 @@ namespace BelroLia.Tests.Comms
             Assert.NotNull(await link.Comms.ConnectToDeviceAsync(link.HostPort));
             await error;
             Assert.False(link.Ports.IsConnected(link.HostPort));
+            Assert.Single(link.Alerts);
+        }
 
-            using var other = new UnitLink();
-            await other.ConnectAsync();
-            other.StopUnit();
-            var read = other.Next<ReadDone, ReadDoneEventArgs>(a => a.ViewModel == Tag);
-            await other.Comms.ReadNumericValueAsync(new[] { 135 }, false, Tag);
+        [Fact]
+        public async Task AReadTheUnitLeavesUnansweredFails()
+        {
+            using var link = new UnitLink();
+            await link.ConnectAsync();
+            link.StopUnit();
+
+            var read = link.Next<ReadDone, ReadDoneEventArgs>(a => a.ViewModel == Tag);
+            await link.Comms.ReadNumericValueAsync(new[] { 135 }, false, Tag);
+
             Assert.Equal(2, (await read).Status);
         }
 

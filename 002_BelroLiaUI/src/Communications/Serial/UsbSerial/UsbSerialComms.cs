@@ -70,6 +70,7 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
         private const byte StartOfFrame = 0xA5;
         private const byte Ack = 0;
         private const int MaxTimeouts = 3;
+        private const int NoReplyPause = 100;
 
         private readonly ISerialCommsDataService _commsDataService;
         private readonly IMessageDialogService _messageDialogService;
@@ -497,6 +498,12 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
             if (error != null || !expectReply)
             {
                 _command = Command.Idle;
+                if (error == null)
+                {
+                    // The next send discards what is still in the output buffer, so a frame
+                    // without a reply is given time to leave.
+                    await Task.Delay(NoReplyPause);
+                }
                 return error == null ? Array.Empty<byte>() : null;
             }
             byte[] answer = await reply.Task;
@@ -669,8 +676,9 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
         }
 
         /// <summary>
-        /// Stores each value of a numeric reply as the point's text: a float, an int or an unsigned
-        /// int as the analog point's data type says, a state index for a multistate point. With
+        /// Stores each value of a numeric reply as the point's text: a float with the point's decimal
+        /// digits, an int or an unsigned int as the analog point's data type says, a state index for
+        /// a multistate point. With
         /// expected, also checks each value is the one sent. False for a failed or refused reply.
         /// </summary>
         private bool ApplyValues(byte[] reply, Dictionary<int, byte[]> expected)
@@ -692,7 +700,7 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
                 switch (_deviceDataService.GetAnalogDataType(address))
                 {
                     case DataTypes.Float:
-                        _deviceDataService.UpdateValue(address, BitConverter.ToSingle(reply, at + 2).ToString(), ObjectType.Analog);
+                        _deviceDataService.UpdateValue(address, BitConverter.ToSingle(reply, at + 2).ToString("F" + _deviceDataService.GetDecimalDigits(address)), ObjectType.Analog);
                         break;
                     case DataTypes.Int:
                         _deviceDataService.UpdateValue(address, BitConverter.ToInt32(reply, at + 2).ToString(), ObjectType.Analog);
