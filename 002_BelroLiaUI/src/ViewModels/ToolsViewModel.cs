@@ -266,6 +266,9 @@ namespace BelroLia.UI.ViewModels
                         _A2LViewModel = new A2LViewModel(_deviceDataService, _commsDataService, _messageDialogService, _eventAggregator, _usbSerialComms, PortNumber);
                         ViewModel = _A2LViewModel;
                         break;
+                    case ToolMenu.Home:
+                        ExecuteBackToHome();
+                        break;
                     case ToolMenu.LogFile:
                         _logViewModel = new LogViewModel(_deviceDataService, _commsDataService, _messageDialogService, _eventAggregator, _usbSerialComms, PortNumber);
                         ViewModel = _logViewModel;

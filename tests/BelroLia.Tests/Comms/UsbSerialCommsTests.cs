@@ -16,38 +16,42 @@ namespace BelroLia.Tests.Comms
         private const string Tag = "TestViewModel";
 
         /// <summary>
-        /// What MainViewModel does on connecting: model from GID 2, version from GID 123 (UV),
-        /// then the table of that version from the folder Utilities names.
+        /// What MainViewModel does on connecting: model from GID 2, version from GID 123 (UV) or
+        /// 98 (DOAS), then the table of that version from the folder Utilities names.
         /// </summary>
-        private static async Task<string> ConnectAndLoadAsync(UnitLink link)
+        private static async Task<string> ConnectAndLoadAsync(UnitLink link, DeviceName device = DeviceName.Unit_Vent)
         {
+            int versionGid = device == DeviceName.DOAS_WSHP ? 98 : 123;
             var connected = link.Next<AfterConnection, ConnectEventArgs>();
             await link.ConnectAsync();
             Assert.Equal(link.HostPort, (await connected).PortNumber);
 
             link.Device.AddStringObj(new BelroLia.Model.DataObjects.StringObj { Address = "2" });
-            link.Device.AddStringObj(new BelroLia.Model.DataObjects.StringObj { Address = "123" });
+            link.Device.AddStringObj(new BelroLia.Model.DataObjects.StringObj { Address = versionGid.ToString() });
             var model = link.Next<ReadDone, ReadDoneEventArgs>(a => a.ViewModel == Tag);
             await link.Comms.GetGIDAsync(2, 0, Tag);
             Assert.Equal(1, (await model).Status);
             var version = link.Next<ReadDone, ReadDoneEventArgs>(a => a.ViewModel == Tag);
-            await link.Comms.GetGIDAsync(123, 0, Tag);
+            await link.Comms.GetGIDAsync(versionGid, 0, Tag);
             Assert.Equal(1, (await version).Status);
 
             typeof(Utilities).GetField("CSVDirectoryPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, UnitLink.ResourcesFolder);
-            string table = Utilities.GetCsvFile(DeviceName.Unit_Vent, link.Device.GetStringPV("123"));
+            string table = Utilities.GetCsvFile(device, link.Device.GetStringPV(versionGid.ToString()));
+            string modelName = link.Device.GetStringPV("2");
             link.Device.ClearDevice();
-            link.Device.SetDeviceName(DeviceName.Unit_Vent);
+            link.Device.SetDeviceName(device);
             Assert.Null(await LoadGidTable.GetModelData(link.Device, table));
-            return link.Device.GetStringPV("2");
+            return modelName;
         }
 
-        [Fact]
-        public async Task ConnectingFindsTheModelAndVersionAndLoadsTheirTable()
+        [Theory]
+        [InlineData("UV_GidTable_03.00.00.csv", DeviceName.Unit_Vent, "UV")]
+        [InlineData("DW_GidTable_01.01.00.csv", DeviceName.DOAS_WSHP, "DOAS")]
+        public async Task ConnectingFindsTheModelAndVersionAndLoadsTheirTable(string unitTable, DeviceName device, string model)
         {
-            using var link = new UnitLink();
+            using var link = new UnitLink(unitTable);
 
-            Assert.Equal("UV", await ConnectAndLoadAsync(link));
+            Assert.Equal(model, await ConnectAndLoadAsync(link, device));
 
             Assert.True(link.Ports.IsConnected(link.HostPort));
             Assert.Equal(DeviceState.Application, link.Device.GetDeviceState());
