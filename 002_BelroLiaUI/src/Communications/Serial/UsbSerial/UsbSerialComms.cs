@@ -261,7 +261,7 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
                 }
                 if (ok && saveParams.HasValue)
                 {
-                    ok = IsAck(await TransactAsync(Command.WriteNumeric, ValueList(new Dictionary<int, byte[]> { { saveParams.Value, BitConverter.GetBytes(1u) } })));
+                    ok = await SaveParametersAsync(saveParams.Value);
                 }
                 _eventAggregator.GetEvent<WriteDone>().Publish(new WriteDoneArgs { ViewModel = viewModel, Status = ok ? 1 : 2 });
                 if (eeprom && readBack)
@@ -314,7 +314,7 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
                 }
                 if (ok && saveParams.HasValue)
                 {
-                    ok = IsAck(await TransactAsync(Command.WriteNumeric, ValueList(new Dictionary<int, byte[]> { { saveParams.Value, BitConverter.GetBytes(1u) } })));
+                    ok = await SaveParametersAsync(saveParams.Value);
                 }
                 _eventAggregator.GetEvent<WriteDone>().Publish(new WriteDoneArgs { ViewModel = viewModel, Status = ok ? 1 : 2 });
             });
@@ -627,6 +627,14 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
         #endregion
 
         #region Encoding
+
+        /// <summary>
+        /// Writes 1 to the save-parameters point, which has the unit keep the values written.
+        /// </summary>
+        private async Task<bool> SaveParametersAsync(int saveParamsGid)
+        {
+            return IsAck(await TransactAsync(Command.WriteNumeric, ValueList(new Dictionary<int, byte[]> { { saveParamsGid, BitConverter.GetBytes(1u) } })));
+        }
 
         private static bool IsAck(byte[] reply)
         {
