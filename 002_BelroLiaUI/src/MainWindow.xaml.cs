@@ -1,4 +1,5 @@
 using BelroLia.UI.ViewModels;
+using System;
 using System.Windows;
 using System.Windows.Media;
 
@@ -19,6 +20,14 @@ namespace BelroLia.UI
             InitializeComponent();
             _viewModel = viewModel;
             DataContext = viewModel;
+            // LineVoltage is also cleared off the UI thread when the connection is lost.
+            viewModel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(MainViewModel.LineVoltage) || e.PropertyName == nameof(MainViewModel.ConnectBtnState))
+                {
+                    Dispatcher.BeginInvoke(new Action(visibleNotificationVoltage));
+                }
+            };
         }
 
         /// <summary>

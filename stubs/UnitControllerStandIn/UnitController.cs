@@ -18,8 +18,9 @@ namespace BelroLia.Stubs.UnitController
     /// length u16, payload, CRC u16 (CRCCheck.GetMessageCRC of the frame, low byte first). Each
     /// reply repeats the request's command and starts its payload with a status byte (0 ACK, 1
     /// NAK). Starts in application mode (2); ResetToBoot / ResetToApp switch to the boot loader (1)
-    /// and back without a reply. All state belongs to the instance, so several can run in one
-    /// process.
+    /// and back without a reply. A UV unit's boot loader takes only an image that ends in its CRC; a
+    /// DOAS unit's (MODELNAME "DOAS") takes a complete image as it is. All state belongs to the
+    /// instance, so several can run in one process.
     /// </summary>
     public sealed class UnitController : IDisposable
     {
@@ -48,6 +49,7 @@ namespace BelroLia.Stubs.UnitController
         private MemoryStream image;         // the image being received, null when no transfer runs
         private byte nextSequence;
         private byte[] installedImage;
+        private readonly bool checksImageCrc; // a UV unit's boot loader checks the image's CRC trailer, a DOAS unit's doesn't
         private double? unitStateBeforeStop; // UNITSTATE before KEYPADUNITCMD / SHUTDOWNOVRD stopped it
 
         /// <param name="gidTablePath">The GID table CSV the unit's points come from.</param>
@@ -62,6 +64,7 @@ namespace BelroLia.Stubs.UnitController
                     byLabel.Add(p.Label, p);
                 }
             }
+            checksImageCrc = !(byLabel.TryGetValue("MODELNAME", out Point model) && model.Text == "DOAS");
             foreach (int code in alarmCodes ?? new int[0])
             {
                 if (code < 0 || code > 255)
@@ -356,6 +359,7 @@ namespace BelroLia.Stubs.UnitController
                         byte[] states = Ascii(p.Kind == PointKind.Multistate ? string.Join(";", p.States) : "", ushort.MaxValue);
                         w.Write((ushort)states.Length);
                         w.Write(states);
+                        WriteValue(w, p);
                     }
                     break;
                 }
@@ -444,7 +448,7 @@ namespace BelroLia.Stubs.UnitController
                     {
                         byte[] data = image.ToArray();
                         ushort sum = crc.GetMessageCRC(data);
-                        ok = data[data.Length - 2] == (byte)sum && data[data.Length - 1] == (byte)(sum >> 8);
+                        ok = !checksImageCrc || data[data.Length - 2] == (byte)sum && data[data.Length - 1] == (byte)(sum >> 8);
                         if (ok)
                         {
                             installedImage = data;

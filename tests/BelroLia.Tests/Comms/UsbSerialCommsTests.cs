@@ -57,6 +57,8 @@ namespace BelroLia.Tests.Comms
             Assert.Equal(DeviceState.Application, link.Device.GetDeviceState());
             Assert.Equal(135, GidData.GetGid("UNITSTATE"));
             Assert.Contains("Off Alarm", link.Device.GetMultistateObj("135").States);
+            // A configuration file saved from the unit holds the model name its restore checks.
+            Assert.True(link.Device.GetStringObj("2").Saved);
         }
 
         [Fact]
@@ -77,6 +79,31 @@ namespace BelroLia.Tests.Comms
 
             Assert.Equal((1, false), ((await done).Status, (await done).AfterWrite));
             Assert.Equal(unit, (link.Device.GetAnalogPV(setpoint), link.Device.GetAnalogPV(count), link.Device.GetMultistatePV("135")));
+        }
+
+        [Fact]
+        public async Task GetInfoBringsTheUnitsPresentValues()
+        {
+            using var link = new UnitLink();
+            await ConnectAndLoadAsync(link);
+            int setpoint = GidData.GetGid("OCCCOOLINGSP"), config = GidData.GetGid("BO1_CONFIG");
+            (string, string) tableDefaults = (link.Device.GetAnalogPV(setpoint.ToString()), link.Device.GetMultistatePV(config.ToString()));
+            link.Device.UpdateValue(setpoint.ToString(), "74.5", ObjectType.Analog);
+            link.Device.UpdateValue(config.ToString(), "0", ObjectType.Multistate);
+            var written = link.Next<WriteDone, WriteDoneArgs>(a => a.ViewModel == Tag);
+            await link.Comms.WriteNumericValueAsync(new[] { setpoint, config }, Tag, eeprom: false);
+            Assert.Equal(1, (await written).Status);
+            link.Device.UpdateValue(setpoint.ToString(), tableDefaults.Item1, ObjectType.Analog);
+            link.Device.UpdateValue(config.ToString(), tableDefaults.Item2, ObjectType.Multistate);
+
+            await link.Comms.GetParameterInfoAsync(new[] { setpoint, config });
+            var ping = link.Next<PingDone, PingDoneEventArgs>();
+            await link.Comms.PingController(link.HostPort, Tag);
+            await ping;
+
+            Assert.Equal(("75.0", "1"), tableDefaults);
+            Assert.Equal(("74.5", "0"), (link.Device.GetAnalogPV(setpoint.ToString()), link.Device.GetMultistatePV(config.ToString())));
+            Assert.Equal("Not Used", link.Device.GetMultistateObj(config.ToString()).States[0]);
         }
 
         [Fact]
@@ -169,26 +196,35 @@ namespace BelroLia.Tests.Comms
         }
 
         [Fact]
-        public async Task TheBootLoaderTakesAGoodImageAndRefusesABadCrc()
+        public async Task TheUvBootLoaderTakesAGoodImageAndRefusesABadCrcTheDoasOneTakesAnImageWithoutCrc()
         {
-            using var link = new UnitLink();
-            await link.ConnectAsync();
             var crc = new CRCCheck();
             byte[] image = new byte[1300];
             new Random(7).NextBytes(image);
             byte[] sum = BitConverter.GetBytes(crc.GetMessageCRC(image));
             image[^2] = sum[0];
             image[^1] = sum[1];
+            using (var link = new UnitLink())
+            {
+                await EnterBootLoaderAsync(link);
+                Assert.True(await DownloadsAsync(link, image));
+                image[0] ^= 0xFF;
+                Assert.False(await DownloadsAsync(link, image));
+            }
 
+            using var doas = new UnitLink("DW_GidTable_01.01.00.csv");
+            await EnterBootLoaderAsync(doas);
+            Assert.True(await DownloadsAsync(doas, image));
+        }
+
+        private static async Task EnterBootLoaderAsync(UnitLink link)
+        {
+            await link.ConnectAsync();
             await link.Comms.ResetToBootLoaderAsync();
             var ping = link.Next<PingDone, PingDoneEventArgs>();
             await link.Comms.PingController(link.HostPort, Tag);
             await ping;
             Assert.Equal(DeviceState.BootLoader, link.Device.GetDeviceState());
-
-            Assert.True(await DownloadsAsync(link, image));
-            image[0] ^= 0xFF;
-            Assert.False(await DownloadsAsync(link, image));
         }
 
         /// <summary>

@@ -45,9 +45,10 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
     ///   ReadNumeric,         request: n u16, n x gid u16       reply: status, n u16, n x (gid u16, value)
     ///   ReadAfterWrite                                         (GIDs the unit has no numeric point for are left out)
     ///   WriteNumeric         request: n u16, n x (gid u16, value)   reply: status (NAK if any GID is unknown; the known ones are written)
-    ///   GetInfo              request: n u16, n x gid u16       reply: status, n u16, n x (gid u16, label, min, max, states)
+    ///   GetInfo              request: n u16, n x gid u16       reply: status, n u16, n x (gid u16, label, min, max, states, value)
     ///                        label, min and max: u8 length + text; states: u16 length + text, the
-    ///                        state names joined by ';', empty for an analog point
+    ///                        state names joined by ';', empty for an analog point; value: the
+    ///                        present value as in ReadNumeric (0 for a text point)
     ///   GetAlarms            request: -                       reply: status, n u8, n x alarm code u8 (the alarm history, newest first)
     ///   GetGID               request: gid u16, option u8       reply: status, gid u16, u8 length + text
     ///   SetGID               request: gid u16, u8 length + text   reply: status
@@ -55,8 +56,9 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
     ///   ResetToApp
     ///   FileXferReq          request: -                       reply: status (ACK in the boot loader)
     ///   Download             request: sequence u8, block (up to 512 bytes)   reply: status (ACK when the sequence is the one expected: 0 first, then +1, 255 wraps to 0)
-    ///   FileXferDone         request: image length u32         reply: status (ACK when that many bytes came and the
-    ///                                                           image's last two bytes hold the CRC of the rest)
+    ///   FileXferDone         request: image length u32         reply: status (ACK when that many bytes came and, on a
+    ///                                                           UV unit, the image's last two bytes hold the CRC of the
+    ///                                                           rest; a DOAS unit takes its image as it is)
     ///
     /// A request unanswered for 5 s (the base class's timer) fails: its event carries status 2.
     /// Three such failures in a row mean the unit is gone, and DisconnectOnError is published.
@@ -321,8 +323,8 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
         }
 
         /// <summary>
-        /// Reads label, limits and states of the points and stores them in the device data service;
-        /// no event follows.
+        /// Reads label, limits, states and present value of the points and stores them in the device
+        /// data service; no event follows.
         /// </summary>
         public Task<string> GetParameterInfoAsync(int[] gids)
         {
@@ -343,6 +345,8 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
                     string min = ReadField(reply, ref at, 1);
                     string max = ReadField(reply, ref at, 1);
                     string states = ReadField(reply, ref at, 2);
+                    StoreValue(address, reply, at);
+                    at += 4;
                     if (_deviceDataService.GetAnalogObj(address) != null)
                     {
                         _deviceDataService.UpdateLabel(address, label, ObjectType.Analog);
@@ -424,7 +428,7 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
 
         /// <summary>
         /// Tells the boot loader the whole image has been sent; it accepts when the length matches
-        /// and the image's CRC is right, which sets the port's response flag.
+        /// and, on a UV unit, the image's CRC is right, which sets the port's response flag.
         /// </summary>
         public Task<string> DownloadCompleteAsync(byte[] image)
         {
@@ -705,23 +709,31 @@ namespace BelroLia.UI.Communications.Serial.UsbSerial
                 {
                     same = false;
                 }
-                switch (_deviceDataService.GetAnalogDataType(address))
-                {
-                    case DataTypes.Float:
-                        _deviceDataService.UpdateValue(address, BitConverter.ToSingle(reply, at + 2).ToString("F" + _deviceDataService.GetDecimalDigits(address)), ObjectType.Analog);
-                        break;
-                    case DataTypes.Int:
-                        _deviceDataService.UpdateValue(address, BitConverter.ToInt32(reply, at + 2).ToString(), ObjectType.Analog);
-                        break;
-                    case DataTypes.Uint:
-                        _deviceDataService.UpdateValue(address, BitConverter.ToUInt32(reply, at + 2).ToString(), ObjectType.Analog);
-                        break;
-                    default:
-                        _deviceDataService.UpdateValue(address, BitConverter.ToUInt32(reply, at + 2).ToString(), ObjectType.Multistate);
-                        break;
-                }
+                StoreValue(address, reply, at + 2);
             }
             return same;
+        }
+
+        /// <summary>
+        /// Stores the 4-byte value at data[at] as the point's text (see ApplyValues).
+        /// </summary>
+        private void StoreValue(string address, byte[] data, int at)
+        {
+            switch (_deviceDataService.GetAnalogDataType(address))
+            {
+                case DataTypes.Float:
+                    _deviceDataService.UpdateValue(address, BitConverter.ToSingle(data, at).ToString("F" + _deviceDataService.GetDecimalDigits(address)), ObjectType.Analog);
+                    break;
+                case DataTypes.Int:
+                    _deviceDataService.UpdateValue(address, BitConverter.ToInt32(data, at).ToString(), ObjectType.Analog);
+                    break;
+                case DataTypes.Uint:
+                    _deviceDataService.UpdateValue(address, BitConverter.ToUInt32(data, at).ToString(), ObjectType.Analog);
+                    break;
+                default:
+                    _deviceDataService.UpdateValue(address, BitConverter.ToUInt32(data, at).ToString(), ObjectType.Multistate);
+                    break;
+            }
         }
 
         /// <summary>
