@@ -687,5 +687,6 @@ public class AlarmsViewModel : BaseViewModel, IDisposable
         _eventAggregator.GetEvent<ReadDone>().Unsubscribe(OnReadDone);
         _eventAggregator.GetEvent<AlarmTableReadEvent>().Unsubscribe(ReadAlarmTableDone);
         _eventAggregator.GetEvent<DisconnectEvent>().Unsubscribe(OnDisconnect);
+        (Dashboard as IDisposable)?.Dispose();
     }
 }

@@ -2203,6 +2203,7 @@ namespace BelroLia.UI.ViewModels
             // view model.
             _count = 0;
             _firstScan = false;
+            (Dashboard as IDisposable)?.Dispose();
         }
         #endregion
     }

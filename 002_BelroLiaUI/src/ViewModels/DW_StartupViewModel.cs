@@ -125,7 +125,8 @@ namespace BelroLia.UI.ViewModels
             "BO14",
             "ECMSUPPLYFANOVRD",
             "PREHEATOVRD",
-            "HGR_OVRD"
+            "HGR_OVRD",
+            "KEYPADUNITCMD"
         };
         private List<int> _statusGids;
         /// <summary>

@@ -1093,6 +1093,7 @@ namespace BelroLia.UI.ViewModels
 			_readCount = 0;
 			HasChanges = false;
 			UnsubscribeValueChanged(_analogObjList, _multistateObjList, _stringObjList);
+			(Dashboard as IDisposable)?.Dispose();
 			return;
 		}
 	}

@@ -120,7 +120,8 @@ namespace BelroLia.UI.ViewModels
         {
             "RANDOMSTARTTIME",
             "COMPRUNTIME",
-            "FANRUNTIME"
+            "FANRUNTIME",
+            "SAVEPARAMETERS"
         };
 
         private readonly List<string> _writeDataPoints = new List<string>

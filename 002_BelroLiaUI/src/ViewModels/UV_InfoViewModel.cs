@@ -1575,6 +1575,7 @@ namespace BelroLia.UI.ViewModels
             _eventAggregator.GetEvent<SignOutEvent>().Unsubscribe(OnSignOut);
             _count = 0;
             _firstScan = false;
+            (Dashboard as IDisposable)?.Dispose();
         }
         #endregion Methods
     }

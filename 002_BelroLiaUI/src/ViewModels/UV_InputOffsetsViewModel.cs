@@ -54,7 +54,7 @@ namespace BelroLia.UI.ViewModels
         {
             "ANALOGIN10CFG", "ANALOGIN12CFG", "ANALOGIN14CFG", "SPACETEMPSENSOR", "IAHSENSOR", "OAHSENSOR",
             "RATSENSOR", "OATSENSOR", "EWTSENSOR", "OCTSENSOR", "ICTSENSOR", "LWTSENSOR", "CONDENSATEOVERFLOWSENSOR",
-            "CO2SENSOR", "RESETVOLTSSENSOR"
+            "CO2SENSOR", "RESETVOLTSSENSOR", "SAVEPARAMETERS"
         };
         private readonly List<string> _pollingPoints = new List<string>
         {

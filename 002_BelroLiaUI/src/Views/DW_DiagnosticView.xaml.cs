@@ -58,9 +58,8 @@ public partial class DW_DiagnosticView : UserControl
 
     public void pane1Pin_Click(object sender, RoutedEventArgs e)
     {
-        // The side button is hidden while the pane is pinned, so its visibility records the pinned
-        // state. DockPane sets it to Hidden, not Collapsed, so this test only passes if it is
-        // Collapsed elsewhere.
+        // The side button is collapsed while the pane is pinned, so its visibility records the
+        // pinned state.
         if (pane1Button.Visibility == Visibility.Collapsed)
         {
             UndockPane(1);
@@ -93,7 +92,7 @@ public partial class DW_DiagnosticView : UserControl
         switch (paneNumber)
         {
             case 1:
-                pane1Button.Visibility = Visibility.Hidden;
+                pane1Button.Visibility = Visibility.Collapsed;
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
                 // Each call adds the column again; nothing here checks whether it is already
                 // present.

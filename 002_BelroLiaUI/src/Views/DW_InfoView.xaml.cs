@@ -63,8 +63,8 @@ namespace BelroLia.UI.Views
             }
         }
         /// <summary>
-        /// pane1Button is Hidden, never Collapsed, while pinned, so this test only matches if
-        /// something else collapses it; in every shown state the click goes to DockPane.
+        /// pane1Button is Collapsed while pinned, so a click on a pinned pane undocks it and any
+        /// other click docks it.
         /// </summary>
         public void pane1Pin_Click(object sender, RoutedEventArgs e)
         {
@@ -92,7 +92,7 @@ namespace BelroLia.UI.Views
         }
         public void layer0_MouseEnter(object sender, RoutedEventArgs e)
         {
-            // Only hides the pane when unpinned; while pinned the button is Hidden and the pane
+            // Only hides the pane when unpinned; while pinned the button is Collapsed and the pane
             // stays.
             if (pane1Button.Visibility == Visibility.Visible)
             {
@@ -104,8 +104,7 @@ namespace BelroLia.UI.Views
             //If Pane # is 1, show pane 1's outer layer, and dock its inner layer to greater layer
             if (paneNumber == 1)
             {
-                // Hidden rather than Collapsed keeps the button's space in the side bar.
-                pane1Button.Visibility = Visibility.Hidden;
+                pane1Button.Visibility = Visibility.Collapsed;
                 //Update Pin image
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
                 //Add column to pin

@@ -38,8 +38,8 @@ namespace BelroLia.UI.Views
             }
         }
         /// <summary>
-        /// pane1Button is Hidden, not Collapsed, while pinned, so in every shown state this goes to
-        /// DockPane.
+        /// pane1Button is Collapsed while pinned, so a click on a pinned pane undocks it and any
+        /// other click docks it.
         /// </summary>
         public void pane1Pin_Click(object sender, RoutedEventArgs e)
         {
@@ -75,7 +75,7 @@ namespace BelroLia.UI.Views
             //If Pane # is 1, show pane 1's outer layer, and dock its inner layer to greater layer
             if (paneNumber == 1)
             {
-                pane1Button.Visibility = Visibility.Hidden;
+                pane1Button.Visibility = Visibility.Collapsed;
                 //Update Pin image
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
                 //Add column to pin

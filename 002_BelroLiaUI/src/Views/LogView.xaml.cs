@@ -41,8 +41,7 @@ namespace BelroLia.UI.Views
         }
         public void pane1Pin_Click(object sender, RoutedEventArgs e)
         {
-            // A collapsed pane1Button counts as unpinned here, while DockPane hides it (Hidden),
-            // so a docked pane undocks only if something else collapses the button.
+            // A collapsed pane1Button means the pane is pinned, so the click undocks it.
             if (pane1Button.Visibility == Visibility.Collapsed)
                 UndockPane(1);
             else
@@ -69,7 +68,7 @@ namespace BelroLia.UI.Views
         {
             if (paneNumber == 1)
             {
-                pane1Button.Visibility = Visibility.Hidden;
+                pane1Button.Visibility = Visibility.Collapsed;
 
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
                 // Adding the same ColumnDefinition object twice throws, so only dock after an
