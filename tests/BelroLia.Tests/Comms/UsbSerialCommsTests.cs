@@ -97,9 +97,7 @@ namespace BelroLia.Tests.Comms
             link.Device.UpdateValue(config.ToString(), tableDefaults.Item2, ObjectType.Multistate);
 
             await link.Comms.GetParameterInfoAsync(new[] { setpoint, config });
-            var ping = link.Next<PingDone, PingDoneEventArgs>();
-            await link.Comms.PingController(link.HostPort, Tag);
-            await ping;
+            await PingAsync(link);
 
             Assert.Equal(("75.0", "1"), tableDefaults);
             Assert.Equal(("74.5", "0"), (link.Device.GetAnalogPV(setpoint.ToString()), link.Device.GetMultistatePV(config.ToString())));
@@ -221,9 +219,7 @@ namespace BelroLia.Tests.Comms
         {
             await link.ConnectAsync();
             await link.Comms.ResetToBootLoaderAsync();
-            var ping = link.Next<PingDone, PingDoneEventArgs>();
-            await link.Comms.PingController(link.HostPort, Tag);
-            await ping;
+            await PingAsync(link);
             Assert.Equal(DeviceState.BootLoader, link.Device.GetDeviceState());
         }
 
@@ -243,16 +239,24 @@ namespace BelroLia.Tests.Comms
         }
 
         /// <summary>
-        /// Clears the port's response flag, sends, and tells whether the unit accepted: a ping
-        /// queued behind the request shows when its answer has been handled.
+        /// Pings the unit and waits for the answer; queued behind a request, it shows when that
+        /// request's answer has been handled.
+        /// </summary>
+        private static async Task PingAsync(UnitLink link)
+        {
+            var ping = link.Next<PingDone, PingDoneEventArgs>();
+            await link.Comms.PingController(link.HostPort, Tag);
+            await ping;
+        }
+
+        /// <summary>
+        /// Clears the port's response flag, sends, and tells whether the unit accepted.
         /// </summary>
         private static async Task<bool> SendsAccepted(UnitLink link, Func<Task> send)
         {
             link.Ports.SetResponse(link.HostPort, false);
             await send();
-            var ping = link.Next<PingDone, PingDoneEventArgs>();
-            await link.Comms.PingController(link.HostPort, Tag);
-            await ping;
+            await PingAsync(link);
             return link.Ports.GetResponse(link.HostPort);
         }
 
