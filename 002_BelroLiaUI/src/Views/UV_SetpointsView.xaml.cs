@@ -52,8 +52,8 @@ namespace BelroLia.UI.Views
 
         public void pane1Pin_Click(object sender, RoutedEventArgs e)
         {
-            // The side button is collapsed or hidden only while docked, so anything but Visible
-            // means the pane is pinned and this click unpins it.
+            // The side button is collapsed only while docked, so a click on a pinned pane unpins
+            // it and any other click docks it.
             if (pane1Button.Visibility == Visibility.Collapsed)
             {
                 UndockPane(1);
@@ -86,7 +86,7 @@ namespace BelroLia.UI.Views
         {
             if (paneNumber == 1)
             {
-                pane1Button.Visibility = Visibility.Hidden;
+                pane1Button.Visibility = Visibility.Collapsed;
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical"); // Setting the image.
                 // Adding the clone column to layer0 each dock means a second dock without an
                 // undock adds it again.
