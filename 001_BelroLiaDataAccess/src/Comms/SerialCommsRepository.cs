@@ -51,9 +51,9 @@ namespace BelroLia.DataAccess.Comms
         {
             if (commports.Count> 0 && portNumber != null)
             {
-                // FirstOrDefault returns null for an unknown port number, so setting Connected on
-                // it throws.
-                commports.Where(c=>c.PortNumber == portNumber).FirstOrDefault().Connected = connected;
+                // FirstOrDefault returns null for an unknown port number, which is then ignored.
+                var commPort = commports.Where(c=>c.PortNumber == portNumber).FirstOrDefault();
+                if (commPort != null) commPort.Connected = connected;
             }
         }
 
@@ -63,9 +63,8 @@ namespace BelroLia.DataAccess.Comms
             {
                 if(commports.Count > 0)
                 {
-                    // An unknown port number gives null here and throws instead of returning
-                    // false.
-                    return commports.Where(c => c.PortNumber == portNumber).FirstOrDefault().Connected;
+                    // An unknown port number gives null here and returns false.
+                    return commports.Where(c => c.PortNumber == portNumber).FirstOrDefault()?.Connected ?? false;
                 }
             }
             return false;
@@ -75,7 +74,8 @@ namespace BelroLia.DataAccess.Comms
         {
             if (commports.Count> 0 && portNumber != null)
             {
-                commports.Where(c=>c.PortNumber == portNumber).FirstOrDefault().ResponseOk = response;
+                var commPort = commports.Where(c=>c.PortNumber == portNumber).FirstOrDefault();
+                if (commPort != null) commPort.ResponseOk = response;
             }
         }
 
@@ -85,7 +85,7 @@ namespace BelroLia.DataAccess.Comms
             {
                 if (commports.Count > 0)
                 {
-                    return commports.Where(c => c.PortNumber == portNumber).FirstOrDefault().ResponseOk;
+                    return commports.Where(c => c.PortNumber == portNumber).FirstOrDefault()?.ResponseOk ?? false;
                 }
             }
             return false;

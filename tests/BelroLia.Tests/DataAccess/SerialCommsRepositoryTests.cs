@@ -37,6 +37,11 @@ namespace BelroLia.Tests.DataAccess
             Assert.Equal((true, false), (_repository.GetConnectionStatus("COM3"), _repository.GetResponse("COM3")));
             Assert.Equal((false, true), (_repository.GetConnectionStatus("COM4"), _repository.GetResponse("COM4")));
             Assert.Equal("COM4", _repository.GetPortNumber("USB Serial Port (COM4)").PortNumber);
+            // A port the scan no longer lists, such as one unplugged since, takes no flag and reads
+            // false.
+            _repository.SetConnectionStatus("COM9", true);
+            _repository.SetRepsonse("COM9", true);
+            Assert.False(_repository.GetConnectionStatus("COM9") || _repository.GetResponse("COM9"));
         }
     }
 }
