@@ -43,6 +43,10 @@ namespace BelroLia.UI.Communications.Serial
         #region Constructor
         public SerialCommsPort(int baudRate, int readTimeOut, int writeTimeOut, int bfrSize)
         {
+            if (CommPort != null && CommPort.IsOpen)
+            {
+                CommPort.Close();
+            }
             CommPort = new SerialPort
             {
                 BaudRate = baudRate,
@@ -52,10 +56,6 @@ namespace BelroLia.UI.Communications.Serial
                 Encoding = Encoding.UTF8
             };
             IsClosing = false;
-            if (CommPort.IsOpen)
-            {
-                Task.Run(() => this.ClosePortAsync());
-            }
             sndBfr = new byte[bfrSize];
             rcvBfr = new byte[bfrSize];
             CommPort.DataReceived += new SerialDataReceivedEventHandler(DataReceivedHandler);
