@@ -603,10 +603,11 @@ public class AlarmsViewModel : BaseViewModel, IDisposable
             pollingTimer?.Stop();
         }
         ((DelegateCommand)ClearCommand).RaiseCanExecuteChanged();
+        ((DelegateCommand)ClearHistoryCommand).RaiseCanExecuteChanged();
     }
 
     /// <summary>
-    /// Stops both polling loops. The clear command is re-evaluated because it depends on the
+    /// Stops both polling loops. The clear commands are re-evaluated because they depend on the
     /// connection.
     /// </summary>
     private void OnDisconnect()
@@ -614,6 +615,7 @@ public class AlarmsViewModel : BaseViewModel, IDisposable
         alarmPollingTimer?.Stop();
         pollingTimer?.Stop();
         ((DelegateCommand)ClearCommand).RaiseCanExecuteChanged();
+        ((DelegateCommand)ClearHistoryCommand).RaiseCanExecuteChanged();
     }
 
     /// <summary>
