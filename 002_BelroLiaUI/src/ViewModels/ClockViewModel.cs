@@ -7,6 +7,7 @@ using BelroLia.UI.Views.Services;
 using Prism.Commands;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Threading.Tasks;
@@ -400,9 +401,9 @@ namespace BelroLia.UI.ViewModels
 
         private void UpdateDate()
         {
-            // Parsed as month/day/year with the current culture, e.g. "3/5/2024"; a failed parse
+            // Parsed as month/day/year with the invariant culture, e.g. "3/5/2024"; a failed parse
             // or a "0" placeholder leaves DateSetpoint unchanged.
-            if (DateTime.TryParse($"{SetMonth.PresentValue}/{SetDate.PresentValue}/{SetYear.PresentValue}", out DateTime result))
+            if (DateTime.TryParse($"{SetMonth.PresentValue}/{SetDate.PresentValue}/{SetYear.PresentValue}", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result))
             {
                 DateSetpoint = result;
             }
