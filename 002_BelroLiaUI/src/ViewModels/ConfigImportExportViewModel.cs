@@ -243,6 +243,7 @@ namespace BelroLia.UI.ViewModels
         private async void RestoreEEPROM()
         {
             bool unitStateOk = false;
+            bool commandChanged = false;
             if (_commsDataService.IsConnected(PortNumber) && _deviceDataService.GetDeviceState() == DeviceState.Application)
             {
                 // -1 means no unit state point, and the unit is then treated as already off.
@@ -257,6 +258,7 @@ namespace BelroLia.UI.ViewModels
                         IsBusy = true;
                         // ShutdownUnit returns false on a 600 second timeout or lost connection,
                         // and the restore is then abandoned.
+                        commandChanged = true;
                         if (await ShutdownUnit(_shutdownGID, _msmAddress, MachineOffState, CommandOffState, _alarmOffState))
                         {
                             unitStateOk = true;
@@ -279,6 +281,7 @@ namespace BelroLia.UI.ViewModels
                         // CheckIfShutdown to restore.
                         if(_shutdownGID != 0 && machineState == _alarmOffState)
                         {
+                            commandChanged = true;
                             Utilities.SavedState = int.Parse(_deviceDataService.GetMultistatePV(_shutdownGID.ToString()));
                             _deviceDataService.UpdateValue(_shutdownGID.ToString(), CommandOffState.ToString(), ObjectType.Multistate);
                             await _usbSerialComms.WriteNumericValueAsync(new int[] { _shutdownGID }, GetType().Name, false);
@@ -303,6 +306,7 @@ namespace BelroLia.UI.ViewModels
                     // The index of the chosen source is the value sent, for example "SD Card"
                     // sends 3.
                     _deviceDataService.UpdateValue(_restoreGID.ToString(), RestoreFromOptions.IndexOf(RestoreConfigFrom).ToString(), ObjectType.Multistate);
+                    WriteStatus = 0;
                     await _usbSerialComms.WriteNumericValueAsync(new int[] { _restoreGID }, GetType().Name, false);
                     _count = 0;
                     // Waits up to 25 × 200 ms = 5 s for the write acknowledgement set by
@@ -333,9 +337,12 @@ namespace BelroLia.UI.ViewModels
             {
                 pollingTimer.Start();
             }
-            // Runs on every path, including cancellation, so a run command left Off by this screen
-            // is put back.
-            await CheckIfShutdown();
+            // Runs whenever this screen changed the run command, including a failed shutdown, so a
+            // run command left Off by this screen is put back.
+            if (commandChanged)
+            {
+                await CheckIfShutdown();
+            }
         }
 
         /// <summary>
@@ -433,6 +440,7 @@ namespace BelroLia.UI.ViewModels
                     // The destination index is the value written, for example "User Default" sends
                     // 2.
                     _deviceDataService.UpdateValue(_saveConfigGID.ToString(), SaveToOptions.IndexOf(SaveConfigTo).ToString(), ObjectType.Multistate);
+                    WriteStatus = 0;
                     await _usbSerialComms.WriteNumericValueAsync(new int[] { _saveConfigGID }, GetType().Name, false);
                     _count = 0;
                     // Up to 25 × 200 ms = 5 s for the acknowledgement; a timeout is not reported,
@@ -539,6 +547,7 @@ namespace BelroLia.UI.ViewModels
         private async Task ImportConfig(string fileName, bool fileValid)
         {
             bool unitStateOk = false;
+            bool commandChanged = false;
             List<int> NumericAddresses = new List<int>();
             List<string[]> DataToWrite = new List<string[]>();
             List<int> SkippedItems = new List<int>();
@@ -566,6 +575,7 @@ namespace BelroLia.UI.ViewModels
                         {
                             _eventAggregator.GetEvent<CfgSaveRestore>().Publish(new() { InProgress = true, Complete = false });
                             IsBusy = true;
+                            commandChanged = true;
                             if (await ShutdownUnit(_shutdownGID, _msmAddress, MachineOffState, CommandOffState, _alarmOffState))
                             {
                                 unitStateOk = true;
@@ -588,6 +598,7 @@ namespace BelroLia.UI.ViewModels
                             // forced Off and its old value kept.
                             if (machineState != -1 && _shutdownGID != 0 && machineState == _alarmOffState)
                             {
+                                commandChanged = true;
                                 Utilities.SavedState = int.Parse(_deviceDataService.GetMultistatePV(_shutdownGID.ToString()));
                                 _deviceDataService.UpdateValue(_shutdownGID.ToString(), CommandOffState.ToString(), ObjectType.Multistate);
                                 await _usbSerialComms.WriteNumericValueAsync(new int[] { _shutdownGID }, GetType().Name, false);
@@ -791,9 +802,12 @@ namespace BelroLia.UI.ViewModels
                     RestoreConfigFrom = RestoreFromOptions[0];
                 }
                 // Runs whether or not the user went ahead, so polling stopped above always
-                // resumes.
+                // resumes; the run command is put back only when this screen changed it.
                 pollingTimer.Start();
-                await CheckIfShutdown();
+                if (commandChanged)
+                {
+                    await CheckIfShutdown();
+                }
             }
             catch(Exception ex)
             {
@@ -802,9 +816,12 @@ namespace BelroLia.UI.ViewModels
                 _eventAggregator.GetEvent<CfgSaveRestore>().Publish(new() { InProgress = false, Complete = true });
                 WriteStatus = 0;
                 MessageDialogResult result = _messageDialogService.ShowAlertDialog(ex.Message, "Config Restore Error", MessageIcon.Error);
-                // Also runs after a failure so the run command is put back even when the import
-                // aborts.
-                await CheckIfShutdown();
+                // Also runs after a failure so a run command this screen changed is put back even
+                // when the import aborts.
+                if (commandChanged)
+                {
+                    await CheckIfShutdown();
+                }
             }
         }
 
