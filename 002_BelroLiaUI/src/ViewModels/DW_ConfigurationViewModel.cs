@@ -39,6 +39,7 @@ namespace BelroLia.UI.ViewModels
         private string _busyText;
 
         private static bool _updateValues = false;
+        private bool _cmdShutdown = false;
 
         #region Commands
 
@@ -593,8 +594,8 @@ namespace BelroLia.UI.ViewModels
 
             if (dialogResult == System.Windows.Forms.DialogResult.Yes)
             {
+                _cmdShutdown = false;
                 await CheckUnitState();
-                ShowChangesSaved();
             }
         }
 
@@ -828,6 +829,7 @@ namespace BelroLia.UI.ViewModels
                 // The current keypad command is stored before it is overwritten with Off, so
                 // ResetSysCommand can put it back after the save.
                 Utilities.SavedState = int.Parse(_deviceDataService.GetMultistatePV(sysCmdGID.ToString()));
+                _cmdShutdown = true;
                 _deviceDataService.UpdateValue(sysCmdGID.ToString(), value.ToString(), ObjectType.Multistate);
                 await _usbSerialComms.WriteNumericValueAsync(new int[] { sysCmdGID }, this.GetType().Name, false);
             }
@@ -880,6 +882,7 @@ namespace BelroLia.UI.ViewModels
             {
                 await _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), this.GetType().Name, false, null, false);
             }
+            ShowChangesSaved();
             // Clearing HasChanges disables Save until the user edits again. It has no effect
             // before the view has loaded, because the setter checks _viewLoaded.
             HasChanges = false;
@@ -887,13 +890,14 @@ namespace BelroLia.UI.ViewModels
 
         private async Task ResetSysCommand()
         {
-            // If the keypad command is still Off after the save, it is restored to the command
-            // saved before shutdown. When none was saved (-1), it falls back to Auto. Only one
-            // restore write is sent, so the override below is left as is in that case.
+            // If this save shut the unit down by keypad command and it is still Off, it is restored
+            // to the command saved before shutdown. When none was saved (-1), it falls back to Auto.
+            // Only one restore write is sent, so the override below is left as is in that case.
             if (_activePoints.ContainsKey("KEYPADUNITCMD"))
             {
-                if (int.Parse(_deviceDataService.GetMultistatePV(_activePoints["KEYPADUNITCMD"].ToString())) == _offCmdIndex)
+                if (_cmdShutdown && int.Parse(_deviceDataService.GetMultistatePV(_activePoints["KEYPADUNITCMD"].ToString())) == _offCmdIndex)
                 {
+                    _cmdShutdown = false;
                     if (Utilities.SavedState != -1)
                     {
                         _deviceDataService.UpdateValue(_activePoints["KEYPADUNITCMD"].ToString(), Utilities.SavedState.ToString(), ObjectType.Multistate);
