@@ -2036,6 +2036,7 @@ namespace BelroLia.UI.ViewModels
                     {
                         _firstScan = true;
                         UpdateConfiguredAnalogInputs();
+                        SetConfigVisibility();
                     }
                     --_count;
                 }
