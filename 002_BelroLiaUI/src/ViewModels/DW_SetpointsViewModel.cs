@@ -1314,7 +1314,7 @@ namespace BelroLia.UI.ViewModels
         protected override void OnSignOut()
         {
             base.OnSignOut();
-            SetObjectReadWriteVisibility(CurrentUser, _analogObjList, _multistateObjList);
+            SetObjectReadWriteVisibility(CurrentUser, _userLevelAnalogObjList, _multistateObjList);
             SetConfigurationVisibility();
         }
 
