@@ -471,12 +471,15 @@ namespace BelroLia.UI.ViewModels
             // If connected at screen load, do the initial read
             if (PortNumber != null && _commsDataService.IsConnected(PortNumber) && _deviceDataService.GetDeviceState() == DeviceState.Application)
             {
-                // These two reads run on pool threads and report back through ReadDone tagged with
-                // this screen's name. That is how OnReadDone knows to finish loading. If no device
-                // is connected or it is not in application state, no read happens here, and
-                // loading waits for DeviceVerified.
-                Task.Run(() => _usbSerialComms.ReadNumericValueAsync(_gidPointsToReadOnce.ToArray(), false, GetType().Name));
-                Task.Run(() => _usbSerialComms.ReadNumericValueAsync(_statusGids.ToArray(), false, GetType().Name));
+                // These two reads run one after the other on a pool thread and report back through
+                // ReadDone tagged with this screen's name. That is how OnReadDone knows to finish
+                // loading. If no device is connected or it is not in application state, no read
+                // happens here, and loading waits for DeviceVerified.
+                Task.Run(async () =>
+                {
+                    await _usbSerialComms.ReadNumericValueAsync(_gidPointsToReadOnce.ToArray(), false, GetType().Name);
+                    await _usbSerialComms.ReadNumericValueAsync(_statusGids.ToArray(), false, GetType().Name);
+                });
             }
         }
         /// <summary>
@@ -719,13 +722,19 @@ namespace BelroLia.UI.ViewModels
         }
         /// <summary>
         /// Re-reads the one-time config points after a device is verified. Its ReadDone then
-        /// completes loading if this screen has not loaded yet.
+        /// completes loading if this screen has not loaded yet, and on that first load the status
+        /// read follows so that polling starts.
         /// </summary>
         private async void OnConnected(DeviceVerifiedEventArgs args)
         {
             if (_commsDataService.IsConnected(args.PortNumber))
             {
+                bool firstLoad = !_viewLoaded;
                 await _usbSerialComms.ReadNumericValueAsync(_gidPointsToReadOnce.ToArray(), false, GetType().Name);
+                if (firstLoad)
+                {
+                    await _usbSerialComms.ReadNumericValueAsync(_statusGids.ToArray(), false, GetType().Name);
+                }
             }
         }
         private void OnDisconnected()
@@ -762,7 +771,16 @@ namespace BelroLia.UI.ViewModels
                     _viewLoaded = true;
                     _netApplicationMode = NetApplMode.PresentValue;
                     LoadOverrideData();
+                    RaiseOverrideCanExecuteChanged();
                 }
+            }
+        }
+
+        private void RaiseOverrideCanExecuteChanged()
+        {
+            foreach (var command in new[] { BO1_Command, BO2_Command, BO3_Command, BO4_Command, BO5_Command, BO6_Command, BO7_Command, BO8_Command, BO13_Command, BO14_Command })
+            {
+                (command as DelegateCommand)?.RaiseCanExecuteChanged();
             }
         }
 
