@@ -1945,9 +1945,16 @@ namespace BelroLia.UI.ViewModels
                         "Save Changes", MessageIcon.Question) == MessageDialogResult.Yes)
                 {
                     // Runs without awaiting, so Dispose does not wait for the write and a failure
-                    // is not reported here. The write uses true for the save flag, but this path
-                    // passes no _saveParams id.
-                    Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true));
+                    // is not reported here. The verification flag and _saveParams id follow
+                    // OnSaveExecute.
+                    if (_saveParams == 0)
+                    {
+                        Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, false));
+                    }
+                    else
+                    {
+                        Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, _saveParams));
+                    }
                 }
             }
 
