@@ -68,9 +68,10 @@ namespace BelroLia.UI.ViewModels
 
         private void OnOpenUnitVentExecute()
         {
-            if (!ConnectingToDevice)
+            if (ConnectingToDevice)
             {
                 MessageBox.Show("Connect the device", "Notification", MessageBoxButton.OK ,MessageBoxImage.Exclamation);
+                return;
             }
             // Both choices open the same UnitViewModel. Only DeviceType tells the unit screen
             // which equipment family to show.
@@ -83,9 +84,10 @@ namespace BelroLia.UI.ViewModels
 
         private void OnOpenDoasWshpExecute()
         {
-            if (!ConnectingToDevice)
+            if (ConnectingToDevice)
             {
                 MessageBox.Show("Connect the device", "Notification", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
             }
             _eventAggregator.GetEvent<OpenViewEvent>().Publish(new OpenViewEventArgs() { ViewModelName = nameof(UnitViewModel), DeviceType = DeviceName.DOAS_WSHP.ToString() });
         }
