@@ -56,14 +56,24 @@ namespace Prism.Events
         {
             lock (_subscriptions)
             {
-                int index = _subscriptions.FindIndex(s => s.Method == handler.Method &&
-                    (s.Strong != null ? s.Strong.Target == handler.Target : ReferenceEquals(s.Target.Target, handler.Target)));
+                int index = IndexOf(handler);
                 if (index >= 0)
                 {
                     _subscriptions.RemoveAt(index);
                 }
             }
         }
+
+        protected bool InternalContains(Delegate handler)
+        {
+            lock (_subscriptions)
+            {
+                return IndexOf(handler) >= 0;
+            }
+        }
+
+        private int IndexOf(Delegate handler) => _subscriptions.FindIndex(s => s.Method == handler.Method &&
+            (s.Strong != null ? s.Strong.Target == handler.Target : ReferenceEquals(s.Target.Target, handler.Target)));
 
         /// <summary>
         /// Calls every live subscriber with the arguments. It works on a copy, so handlers may
@@ -106,6 +116,8 @@ namespace Prism.Events
         public void Subscribe(Action<TPayload> action) => InternalSubscribe(action);
 
         public void Unsubscribe(Action<TPayload> action) => InternalUnsubscribe(action);
+
+        public bool Contains(Action<TPayload> action) => InternalContains(action);
 
         public void Publish(TPayload payload) => InternalPublish(payload);
     }

@@ -176,6 +176,7 @@ namespace BelroLia.UI.ViewModels
             }
             catch (Exception ex)
             {
+                IsBusy = false;
                 _messageDialogService.ShowAlertDialog(ex.Message, "E-Stop Command", MessageIcon.Error);
                 return;
             }
@@ -236,6 +237,7 @@ namespace BelroLia.UI.ViewModels
             }
             catch (Exception ex)
             {
+                IsBusy = false;
                 _messageDialogService.ShowAlertDialog(ex.Message, "E-Stop Command", MessageIcon.Error);
                 return;
             }
@@ -475,6 +477,11 @@ namespace BelroLia.UI.ViewModels
             }
             catch (Exception ex)
             {
+                if (Disconnect)
+                {
+                    Disconnect = false;
+                    IsBusy = false;
+                }
                 _ = _messageDialogService.ShowAlertDialog(ex.Message, "Connection Error", MessageIcon.Error);
             }
             AppVersion = Utilities.RemoveFromEnd(Assembly.GetExecutingAssembly().GetName().Version.ToString(), 2);
@@ -1849,7 +1856,10 @@ namespace BelroLia.UI.ViewModels
                     // skips the wait.
                     _estopGid = _activePoints.ContainsKey("SHUTDOWNOVRD") ? _activePoints["SHUTDOWNOVRD"] : 0;
                 }
-                _eventAggregator.GetEvent<ReadDone>().Subscribe(OnReadDone);
+                if (!_eventAggregator.GetEvent<ReadDone>().Contains(OnReadDone))
+                {
+                    _eventAggregator.GetEvent<ReadDone>().Subscribe(OnReadDone);
+                }
                 if (ActiveAlarm == null)
                 {
                     ActiveAlarm = _activePoints.ContainsKey("NETWORKALARMSTATUS") ?
