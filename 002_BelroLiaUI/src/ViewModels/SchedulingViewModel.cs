@@ -3033,7 +3033,14 @@ namespace BelroLia.UI.ViewModels
                 if (_messageDialogService.ShowYesNoDialog("Changes have been made.  Do you wish to save the changes?" + Environment.NewLine,
                 "Save Changes", MessageIcon.Question) == MessageDialogResult.Yes)
                 {
-                    Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, null, true));
+                    if (_saveParams == 0)
+                    {
+                        Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, false, null, true));
+                    }
+                    else
+                    {
+                        Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, _saveParams, true));
+                    }
                 }
             }
             // HasChanges is reset while _viewLoaded is still true, so the setter actually stores
