@@ -71,9 +71,8 @@ namespace BelroLia.UI.ViewModels
         public string SelectedUser
         {
             get { return _selectedUser; }
-            // LoginCommand's CanExecute is not re-evaluated here; it only updates when the
-            // password, UserName or a login attempt raises it.
-            set { _selectedUser = value; OnPropertyChanged("SelectedUser"); }
+            // LoginCommand's CanExecute is re-evaluated whenever the selection changes.
+            set { _selectedUser = value; OnPropertyChanged("SelectedUser"); ((DelegateCommand)LoginCommand).RaiseCanExecuteChanged(); }
         }
 
         public string NewUser
