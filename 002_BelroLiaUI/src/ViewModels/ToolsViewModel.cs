@@ -211,9 +211,18 @@ namespace BelroLia.UI.ViewModels
                             _eventAggregator.GetEvent<CfgSaveRestore>().Publish(new CfgSaveRestoreArgs() { InProgress = true, Complete = false });
                             IsBusy = true;
                             // This may poll for up to ten minutes. The handler is async void, so
-                            // the event publisher does not wait, and any exception raised here is
-                            // not returned to it.
-                            var isShutdown = await UnitIsShutdown(shutdownGID);
+                            // the event publisher does not wait; an exception is logged and
+                            // counts as not shut down.
+                            bool isShutdown;
+                            try
+                            {
+                                isShutdown = await UnitIsShutdown(shutdownGID);
+                            }
+                            catch (Exception ex)
+                            {
+                                Utilities.AddLogMessage("UnitIsShutdown failed: " + ex.Message, MessageIcon.Error);
+                                isShutdown = false;
+                            }
                             if (isShutdown)
                             {
                                 IsBusy = false;
