@@ -2034,6 +2034,11 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
+                    if (_activePoints.ContainsKey("KEYPADUNITCMD"))
+                    {
+                        Utilities.SavedState = int.Parse(_deviceDataService.GetMultistatePV(_activePoints["KEYPADUNITCMD"].ToString()));
+                    }
+
                     await SaveParameters();
                 }
             }
