@@ -1422,14 +1422,19 @@ namespace BelroLia.UI.ViewModels
             {
                 // Six is the number of ReadDone events that come before the final one: five string
                 // reads and the data-point read. The IO read is the seventh, and it arrives when
-                // the count is already zero, which starts the timer. Unlike InitialReads, this
-                // path does not lower the count for points that are not active.
+                // the count is already zero, which starts the timer. As in InitialReads, this
+                // path lowers the count for points that are not active.
                 _count = 6;
                 if (_activePoints.ContainsKey("APPLICATIONVERSION")) await _usbSerialComms.GetGIDAsync(_activePoints["APPLICATIONVERSION"], 0, GetType().Name);
+                else _count--;
                 if (_activePoints.ContainsKey("UNITSOFTWARENUMBER")) await _usbSerialComms.GetGIDAsync(_activePoints["UNITSOFTWARENUMBER"], 0, GetType().Name);
+                else _count--;
                 if (_activePoints.ContainsKey("BOOTLOADERVERSION")) await _usbSerialComms.GetGIDAsync(_activePoints["BOOTLOADERVERSION"], 0, GetType().Name);
+                else _count--;
                 if (_activePoints.ContainsKey("KEYPADAPPVERSION")) await _usbSerialComms.GetGIDAsync(_activePoints["KEYPADAPPVERSION"], 0, GetType().Name);
+                else _count--;
                 if (_activePoints.ContainsKey("LONSOFTWARENUMBER")) await _usbSerialComms.GetGIDAsync(_activePoints["LONSOFTWARENUMBER"], 0, GetType().Name);
+                else _count--;
                 
                 // The numeric reads are sent after all string reads have been awaited. Their
                 // ReadDone events are the last ones counted in this cycle.
