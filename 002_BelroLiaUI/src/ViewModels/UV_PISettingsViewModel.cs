@@ -812,12 +812,16 @@ namespace BelroLia.UI.ViewModels
             if (System.Windows.Forms.MessageBox.Show("Changes have been made. Do you want to save the changes?", "Save Changes",
                 System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
             {
-                // The write runs only when the device exposes SAVEPARAMETERS. Its id is passed so
-                // the written values can be committed to permanent memory.
+                // When the device exposes SAVEPARAMETERS, its id is passed so the written values
+                // can be committed to permanent memory. Otherwise null is passed, as in Dispose.
                 if (_activePoints.ContainsKey("SAVEPARAMETERS"))
                 {
                     await _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true,
                         _activePoints["SAVEPARAMETERS"], true);
+                }
+                else
+                {
+                    await _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, null, true);
                 }
 
                 // Runs after the awaited write. HasChanges is reset later, by the ReadDone that
