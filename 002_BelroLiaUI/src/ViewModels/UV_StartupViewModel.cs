@@ -232,10 +232,13 @@ namespace BelroLia.UI.ViewModels
         // the config points, and polling starts from a ReadDone that matches this screen.
         if (_commsDataService.IsConnected(PortNumber) && _deviceDataService.GetDeviceState() == DeviceState.Application)
         {
-          // The config/mode read and the status read are queued separately. Their ReadDone events
-          // mark the view loaded and start polling.
-          Task.Run(() => _usbSerialComms.ReadNumericValueAsync(_gidPointsToReadOnce.ToArray(), false, GetType().Name));
-          Task.Run(() => _usbSerialComms.ReadNumericValueAsync(_statusGids.ToArray(), false, GetType().Name));
+          // The config/mode read runs first and the status read follows once it completes. Their
+          // ReadDone events mark the view loaded and start polling.
+          Task.Run(async () =>
+          {
+            await _usbSerialComms.ReadNumericValueAsync(_gidPointsToReadOnce.ToArray(), false, GetType().Name);
+            await _usbSerialComms.ReadNumericValueAsync(_statusGids.ToArray(), false, GetType().Name);
+          });
         }
       }
 
@@ -1928,9 +1931,12 @@ namespace BelroLia.UI.ViewModels
      try
      {
       // This restores the mode captured on the first ReadDone. If that read never happened,
-      // _netApplicationMode is still null when it is written back.
-      NetApplMode.PresentValue = _netApplicationMode;
-      writeGids.Add(int.Parse(NetApplMode.Address));
+      // _netApplicationMode is still null and the mode is not written.
+      if (_netApplicationMode != null)
+      {
+        NetApplMode.PresentValue = _netApplicationMode;
+        writeGids.Add(int.Parse(NetApplMode.Address));
+      }
 
       for(int i = 0; i < 14; i++)
       {
