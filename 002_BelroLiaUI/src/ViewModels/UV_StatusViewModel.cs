@@ -448,7 +448,7 @@ namespace BelroLia.UI.ViewModels
             catch(Exception ex)
             {
                 // If an exception happens part way, properties after the failing point stay null.
-                // SetConfigVisibility would then throw on the next call.
+                // SetConfigVisibility skips a null reading and hides one whose config is null.
                 ShowDataPointExceptionMessage(GetType().Name, ex);
             }
         }
@@ -456,14 +456,15 @@ namespace BelroLia.UI.ViewModels
 
         /// <summary>
         /// A sensor config value of 1 shows the matching reading and any other value hides it.
-        /// int.Parse throws on non-numeric PresentValue, and a null config or reading throws too.
+        /// int.Parse throws on non-numeric PresentValue. A null reading is skipped and a null
+        /// config hides it.
         /// </summary>
         private void SetConfigVisibility()
         {
-            ICT.Visibility = int.Parse(ICT_Cfg.PresentValue) == 1;
-            OCT.Visibility = int.Parse(OCT_Cfg.PresentValue) == 1;
-            EWT.Visibility = int.Parse(EWT_Cfg.PresentValue) == 1;
-            LWT.Visibility = int.Parse(LWT_Cfg.PresentValue) == 1;
+            if (ICT != null) ICT.Visibility = ICT_Cfg != null && int.Parse(ICT_Cfg.PresentValue) == 1;
+            if (OCT != null) OCT.Visibility = OCT_Cfg != null && int.Parse(OCT_Cfg.PresentValue) == 1;
+            if (EWT != null) EWT.Visibility = EWT_Cfg != null && int.Parse(EWT_Cfg.PresentValue) == 1;
+            if (LWT != null) LWT.Visibility = LWT_Cfg != null && int.Parse(LWT_Cfg.PresentValue) == 1;
         }
         #endregion
 
