@@ -62,7 +62,8 @@ namespace BelroLia.UI.Views
 
                 // DockPane runs after the reorder so layer1 is already on top when layer0 gains
                 // its shared-size column.
-                DockPane(1);
+                if (!this.layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    DockPane(1);
             }
         }
 
