@@ -83,7 +83,8 @@ namespace BelroLia.UI.Views
                     // the setpoints view, so theme resources do not apply to it.
                     this.pane1PinImage.Source = new BitmapImage(new Uri("/Images/Icons/pin.gif", UriKind.Relative));
                     // The shared-size column makes layer0 leave room for the docked pane.
-                    this.layer0.ColumnDefinitions.Add (column1CloneForLayer0);
+                    if (!this.layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                        this.layer0.ColumnDefinitions.Add (column1CloneForLayer0);
                     Utilities.NetworkSetpointsPinned = true;
                     break;
             }
