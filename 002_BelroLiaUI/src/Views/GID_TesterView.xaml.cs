@@ -26,7 +26,7 @@ namespace BelroLia.UI.Views
             
             // Restores the remembered pinned state; the pane must be visible and on top before
             // docking.
-            if (UtilityFunctions.Utilities.NetworkSetpointsPinned)
+            if (UtilityFunctions.Utilities.NetworkSetpointsPinned && pane1Button.Visibility != System.Windows.Visibility.Collapsed)
             {
                 layer1.Visibility = System.Windows.Visibility.Visible;
                 parentGrid.Children.Remove(layer1); //remove and add to move it from the background and force it to be on top of layer0
