@@ -52,7 +52,8 @@ namespace BelroLia.UI.Views {
                 layer1.Visibility = Visibility.Visible;
                 parentGrid.Children.Remove(layer1);
                 parentGrid.Children.Add(layer1);
-                this.DockPane(1);
+                if (this.pane1Button.Visibility != Visibility.Collapsed)
+                    this.DockPane(1);
             }
         }
 
