@@ -87,7 +87,10 @@ namespace BelroLia.UI.Views
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
                 // The same ColumnDefinition cannot sit in two grids or twice in one; WPF throws in
                 // that case.
-                layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                {
+                    layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                }
                 // Static flag shared with the other screens so each opens with the same pin state.
                 Utilities.NetworkSetpointsPinned = true;
             }
