@@ -124,7 +124,8 @@ namespace BelroLia.UI.Views {
                 layer1.Visibility = Visibility.Visible;
                 parentGrid.Children.Remove(layer1);
                 parentGrid.Children.Add(layer1);
-                this.DockPane(1);
+                if (!this.layer0.ColumnDefinitions.Contains(this.column1CloneForLayer0))
+                    this.DockPane(1);
             }
         }
 
