@@ -44,7 +44,9 @@ namespace BelroLia.UI.Views {
                 layer1.Visibility = Visibility.Visible;
                 parentGrid.Children.Remove(layer1);
                 parentGrid.Children.Add(layer1);
-                DockPane(1);
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0)) {
+                    DockPane(1);
+                }
             }
         }
 
