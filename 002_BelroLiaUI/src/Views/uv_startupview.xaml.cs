@@ -23,7 +23,9 @@ namespace BelroLia.UI.Views {
                 // Moving layer1 to the end of the children puts it above layer0 before docking.
                 parentGrid.Children.Remove(layer1);
                 parentGrid.Children.Add(layer1);
-                DockPane(1);
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0)) {
+                    DockPane(1);
+                }
             }
         }
 
