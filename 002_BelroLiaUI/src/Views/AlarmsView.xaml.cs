@@ -80,9 +80,10 @@ namespace BelroLia.UI.Views
             {
                 pane1Button.Visibility = Visibility.Collapsed;
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
-                // Nothing guards against a second add; adding a ColumnDefinition that already
-                // belongs to a grid throws in WPF.
-                layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                // Adding a ColumnDefinition that already belongs to a grid throws in WPF, so it is
+                // added only when absent.
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    layer0.ColumnDefinitions.Add(column1CloneForLayer0);
                 // Shared static flag, so the next screen opened restores the same pin state.
                 Utilities.NetworkSetpointsPinned = true;
             }

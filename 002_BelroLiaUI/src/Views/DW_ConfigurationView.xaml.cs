@@ -107,7 +107,8 @@ namespace BelroLia.UI.Views
                 // Adding this column, which shares the "column1" size group with layer1's second
                 // column, gives layer0 a column as wide as the pane, so the pinned pane sits
                 // beside the content instead of over it.
-                this.layer0.ColumnDefinitions.Add(this.column1CloneForLayer0);
+                if (!this.layer0.ColumnDefinitions.Contains(this.column1CloneForLayer0))
+                    this.layer0.ColumnDefinitions.Add(this.column1CloneForLayer0);
                 Utilities.NetworkSetpointsPinned = true;
             }
         }

@@ -94,9 +94,9 @@ public partial class DW_DiagnosticView : UserControl
             case 1:
                 pane1Button.Visibility = Visibility.Collapsed;
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
-                // Each call adds the column again; nothing here checks whether it is already
-                // present.
-                this.layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                // The column is added only when not already present.
+                if (!this.layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    this.layer0.ColumnDefinitions.Add(column1CloneForLayer0);
                 // Storing the choice here lets AfterLoaded restore the pinned pane the next time
                 // the view loads.
                 Utilities.NetworkSetpointsPinned = true;

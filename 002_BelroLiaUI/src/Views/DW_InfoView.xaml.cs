@@ -108,7 +108,8 @@ namespace BelroLia.UI.Views
                 //Update Pin image
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
                 //Add column to pin
-                layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    layer0.ColumnDefinitions.Add(column1CloneForLayer0);
                 // Calling this twice would add column1CloneForLayer0 a second time, which WPF
                 // rejects since a ColumnDefinition can have only one owner.
                 Utilities.NetworkSetpointsPinned = true;

@@ -79,7 +79,8 @@ namespace BelroLia.UI.Views
                 //Update Pin image
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
                 //Add column to pin
-                layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    layer0.ColumnDefinitions.Add(column1CloneForLayer0);
                 Utilities.NetworkSetpointsPinned = true;
             }
         }

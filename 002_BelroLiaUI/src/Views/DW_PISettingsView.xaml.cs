@@ -147,7 +147,8 @@ namespace BelroLia.UI.Views
                 // This column shares the "column1" SharedSizeGroup with layer1's pane column
                 // inside parentGrid's shared size scope. Layer0 therefore reserves the pane's
                 // width, and the pinned pane sits beside the tables instead of covering them.
-                layer0.ColumnDefinitions.Add(this.column1CloneForLayer0);
+                if (!layer0.ColumnDefinitions.Contains(this.column1CloneForLayer0))
+                    layer0.ColumnDefinitions.Add(this.column1CloneForLayer0);
                 // The pinned state is stored in Utilities so AfterLoaded can restore it the next
                 // time this view loads.
                 Utilities.NetworkSetpointsPinned = true;

@@ -71,9 +71,10 @@ namespace BelroLia.UI.Views
                 pane1Button.Visibility = Visibility.Collapsed;
 
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
-                // Adding the same ColumnDefinition object twice throws, so only dock after an
-                // undock.
-                layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                // Adding the same ColumnDefinition object twice throws, so it is added only when
+                // absent.
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    layer0.ColumnDefinitions.Add(column1CloneForLayer0);
                 Utilities.NetworkSetpointsPinned = true;
             }
         }

@@ -103,7 +103,8 @@ namespace BelroLia.UI.Views
                 // A resource reference is used so the icon follows later changes to
                 // Image.pinVertical.
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical");
-                layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    layer0.ColumnDefinitions.Add(column1CloneForLayer0);
                 // Saved so the pane opens pinned again the next time this view loads.
                 Utilities.NetworkSetpointsPinned = true;
             }

@@ -54,9 +54,10 @@ namespace BelroLia.UI.Views
                 pane1Button.Visibility = Visibility.Collapsed;
                 pane1PinImage.SetResourceReference(System.Windows.Controls.Image.SourceProperty, "Image.pinVertical");
                 // The same ColumnDefinition instance is added here and removed in UndockPane.
-                // Calling DockPane twice without an undock in between would try to add it a second
-                // time.
-                layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                // It is only added when not already present, so DockPane may run again while
+                // docked.
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    layer0.ColumnDefinitions.Add(column1CloneForLayer0);
                 Utilities.NetworkSetpointsPinned = true;
             }
         }

@@ -88,9 +88,10 @@ namespace BelroLia.UI.Views
             {
                 pane1Button.Visibility = Visibility.Collapsed;
                 pane1PinImage.SetResourceReference(Image.SourceProperty, "Image.pinVertical"); // Setting the image.
-                // Adding the clone column to layer0 each dock means a second dock without an
-                // undock adds it again.
-                layer0.ColumnDefinitions.Add(column1CloneForLayer0);
+                // The clone column is added only when layer0 lacks it, so a second dock without
+                // an undock does not add it again.
+                if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
+                    layer0.ColumnDefinitions.Add(column1CloneForLayer0);
                 // Stored so the next load of this view reopens the pane docked.
                 Utilities.NetworkSetpointsPinned = true;
             }
