@@ -425,8 +425,8 @@ namespace BelroLia.UI.ViewModels
                 if (dialogResult == MessageDialogResult.Yes)
                 {
                     // Started and not awaited, so the write can still be running after the view is
-                    // gone; SAVEPARAMETERS is not passed here.
-                    Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), (GetType().Name), true));
+                    // gone; SAVEPARAMETERS is passed as in the Save command.
+                    Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), (GetType().Name), true, _saveParameters == 0 ? null : _saveParameters));
                 }
             }
 

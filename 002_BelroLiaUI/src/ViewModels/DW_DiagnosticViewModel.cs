@@ -2706,7 +2706,7 @@ namespace BelroLia.UI.ViewModels
                     // The save runs on a thread-pool task that nobody waits for. Disposal
                     // continues straight away, and this instance has already stopped listening for
                     // the matching WriteDone and ReadDone.
-                    _ = Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, null, true));
+                    _ = Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, _activePoints.ContainsKey("SAVEPARAMETERS") ? _activePoints["SAVEPARAMETERS"] : null, true));
                 }
             }
 

@@ -1055,7 +1055,7 @@ namespace BelroLia.UI.ViewModels
                 if (_messageDialogService.ShowYesNoDialog("Changes have been made.  Do you wish to save the changes?" + Environment.NewLine, "Save Changes", MessageIcon.Question) == MessageDialogResult.Yes)
                 {
                     Task.Run(() =>
-                 _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, null, true));
+                 _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, _activePoints.ContainsKey("SAVEPARAMETERS") ? _activePoints["SAVEPARAMETERS"] : null, true));
                 }
             }
             // Reset last, after the save prompt, because HasChanges must still be true when it is

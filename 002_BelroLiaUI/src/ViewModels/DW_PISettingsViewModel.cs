@@ -1012,7 +1012,7 @@ namespace BelroLia.UI.ViewModels
             if (HasChanges)
             {
                 if (_messageDialogService.ShowYesNoDialog($"Changes have been made.  Do you wish to save the changes?{Environment.NewLine}", "Save Changes", MessageIcon.Question) == MessageDialogResult.Yes)
-                    Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, null, true));
+                    Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, _activePoints.ContainsKey("SAVEPARAMETERS") ? _activePoints["SAVEPARAMETERS"] : null, true));
             }
             // HasChanges is cleared while _viewLoaded is still true, so the setter actually
             // applies the change. Only then is the loaded flag reset.

@@ -1404,7 +1404,7 @@ namespace BelroLia.UI.ViewModels
             {
                 // The write is started without being awaited. Dispose returns, and the cleanup
                 // below runs, while the write may still be in progress on the port.
-                Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, null, true));
+                Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, 188, true));
             }
 
             // Same order as in OnDisconnected: the flag is cleared while _viewLoaded is still

@@ -1201,7 +1201,7 @@ namespace BelroLia.UI.ViewModels
                 // This runs fire-and-forget, so Dispose returns without waiting for the write to
                 // finish.
                 Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true,
-                    null, true));
+                    _activePoints.ContainsKey("SAVEPARAMETERS") ? _activePoints["SAVEPARAMETERS"] : null, true));
             }
 
             // This runs while _viewLoaded is still true, because the setter would ignore it

@@ -968,7 +968,7 @@ namespace BelroLia.UI.ViewModels
             // finish.
             if (HasChanges && _messageDialogService.ShowYesNoDialog("Changes have been made.  Do you wish to save the changes?" + Environment.NewLine,
                 "Save Changes", MessageIcon.Question) == MessageDialogResult.Yes)
-                _ = Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true));
+                _ = Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, _activePoints.ContainsKey("SAVEPARAMETERS") ? _activePoints["SAVEPARAMETERS"] : null));
 
             //Reset count everytime Disposing.
             _count = 0;

@@ -813,7 +813,7 @@ namespace BelroLia.UI.ViewModels
                 System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
             {
                 // When the device exposes SAVEPARAMETERS, its id is passed so the written values
-                // can be committed to permanent memory. Otherwise null is passed, as in Dispose.
+                // can be committed to permanent memory. Otherwise null is passed.
                 if (_activePoints.ContainsKey("SAVEPARAMETERS"))
                 {
                     await _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true,
@@ -951,9 +951,9 @@ namespace BelroLia.UI.ViewModels
                     System.Environment.NewLine, "Save Changes",
                         Views.Services.MessageIcon.Question) == MessageDialogResult.Yes)
             {
-                // Fire-and-forget, so leaving the view is not delayed. Null is passed for the save
-                // point, unlike OnSaveExecute, which passes SAVEPARAMETERS.
-                _ = Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, null, true));
+                // Fire-and-forget, so leaving the view is not delayed. The save point is passed as
+                // in OnSaveExecute.
+                _ = Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, _activePoints.ContainsKey("SAVEPARAMETERS") ? _activePoints["SAVEPARAMETERS"] : null, true));
             }
 
             // Cleared while _viewLoaded is still true, so the setter actually applies it.

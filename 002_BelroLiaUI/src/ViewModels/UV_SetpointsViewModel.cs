@@ -1085,9 +1085,8 @@ namespace BelroLia.UI.ViewModels
                 {
                     Task.Run((Func<Task>)(() =>
                     {
-                        // The background save passes null where the Save command passes 188. All
-                        // other arguments match the Save command.
-                        return _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, null, true);
+                        // The background save passes the same arguments as the Save command.
+                        return _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, 188, true);
                     }));
                 }
             }
