@@ -1716,6 +1716,7 @@ namespace BelroLia.UI.ViewModels
             PortNumber = obj.PortNumber;
             ((DelegateCommand)SaveCommand).RaiseCanExecuteChanged();
             ((DelegateCommand)RefreshCommand).RaiseCanExecuteChanged();
+            ((DelegateCommand)AddHoliday1).RaiseCanExecuteChanged();
         }
 
         /// <summary>
@@ -1731,6 +1732,7 @@ namespace BelroLia.UI.ViewModels
             }
             ((DelegateCommand)SaveCommand).RaiseCanExecuteChanged();
             ((DelegateCommand)RefreshCommand).RaiseCanExecuteChanged();
+            ((DelegateCommand)AddHoliday1).RaiseCanExecuteChanged();
            
         }
 
@@ -1746,6 +1748,7 @@ namespace BelroLia.UI.ViewModels
             UnsubscribeValueChanged(_analogObjList, _multistateObjList);
             ((DelegateCommand)SaveCommand).RaiseCanExecuteChanged();
             ((DelegateCommand)RefreshCommand).RaiseCanExecuteChanged();
+            ((DelegateCommand)AddHoliday1).RaiseCanExecuteChanged();
 
         }
 
