@@ -8,6 +8,7 @@ using Prism.Commands;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Input;
@@ -1837,89 +1838,89 @@ namespace BelroLia.UI.ViewModels
         /// <summary>
         /// Rebuilds the sixteen display dates from the month and day points, using the current
         /// year. For example, month "12" and day "25" produce the string "12/25/&lt;current
-        /// year&gt;". TryParse uses the current culture, so the month-first string is read
-        /// correctly only under a month-first culture. When parsing fails, the date keeps its
+        /// year&gt;". TryParse uses the invariant culture, so the month-first string is read the
+        /// same under every culture. When parsing fails, the date keeps its
         /// previous value with no error; the default objects for missing points ("0/0/...") always
         /// fail this way. A date that exists only in leap years, such as 29 February, fails in
         /// other years.
         /// </summary>
         private void UpdateDate()
         {
-            if (DateTime.TryParse(cpHolStartMM1.PresentValue + "/" + cpHolStartDD1.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol1))
+            if (DateTime.TryParse(cpHolStartMM1.PresentValue + "/" + cpHolStartDD1.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol1))
             {
                 Hol1Date = hol1;
             }
 
-            if (DateTime.TryParse(cpHolStartMM2.PresentValue + "/" + cpHolStartDD2.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol2))
+            if (DateTime.TryParse(cpHolStartMM2.PresentValue + "/" + cpHolStartDD2.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol2))
             {
                 Hol2Date = hol2;
             }
 
-            if (DateTime.TryParse(cpHolStartMM3.PresentValue + "/" + cpHolStartDD3.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol3))
+            if (DateTime.TryParse(cpHolStartMM3.PresentValue + "/" + cpHolStartDD3.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol3))
             {
                 Hol3Date = hol3;
             }
 
-            if (DateTime.TryParse(cpHolStartMM4.PresentValue + "/" + cpHolStartDD4.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol4))
+            if (DateTime.TryParse(cpHolStartMM4.PresentValue + "/" + cpHolStartDD4.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol4))
             {
                 Hol4Date = hol4;
             }
 
-            if (DateTime.TryParse(cpHolStartMM5.PresentValue + "/" + cpHolStartDD5.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol5))
+            if (DateTime.TryParse(cpHolStartMM5.PresentValue + "/" + cpHolStartDD5.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol5))
             {
                 Hol5Date = hol5;
             }
-            if (DateTime.TryParse(cpHolStartMM6.PresentValue + "/" + cpHolStartDD6.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol6))
+            if (DateTime.TryParse(cpHolStartMM6.PresentValue + "/" + cpHolStartDD6.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol6))
             {
                 Hol6Date = hol6;
             }
 
-            if (DateTime.TryParse(cpHolStartMM7.PresentValue + "/" + cpHolStartDD7.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol7))
+            if (DateTime.TryParse(cpHolStartMM7.PresentValue + "/" + cpHolStartDD7.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol7))
             {
                 Hol7Date = hol7;
             }
 
-            if (DateTime.TryParse(cpHolStartMM8.PresentValue + "/" + cpHolStartDD8.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol8))
+            if (DateTime.TryParse(cpHolStartMM8.PresentValue + "/" + cpHolStartDD8.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol8))
             {
                 Hol8Date = hol8;
             }
 
-            if (DateTime.TryParse(cpHolStartMM9.PresentValue + "/" + cpHolStartDD9.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol9))
+            if (DateTime.TryParse(cpHolStartMM9.PresentValue + "/" + cpHolStartDD9.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol9))
             {
                 Hol9Date = hol9;
             }
 
-            if (DateTime.TryParse(cpHolStartMM10.PresentValue + "/" + cpHolStartDD10.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol10))
+            if (DateTime.TryParse(cpHolStartMM10.PresentValue + "/" + cpHolStartDD10.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol10))
             {
                 Hol10Date = hol10;
             }
 
-            if (DateTime.TryParse(cpHolStartMM11.PresentValue + "/" + cpHolStartDD11.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol11))
+            if (DateTime.TryParse(cpHolStartMM11.PresentValue + "/" + cpHolStartDD11.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol11))
             {
                 Hol11Date = hol11;
             }
 
-            if (DateTime.TryParse(cpHolStartMM12.PresentValue + "/" + cpHolStartDD12.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol12))
+            if (DateTime.TryParse(cpHolStartMM12.PresentValue + "/" + cpHolStartDD12.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol12))
             {
                 Hol12Date = hol12;
             }
 
-            if (DateTime.TryParse(cpHolStartMM13.PresentValue + "/" + cpHolStartDD13.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol13))
+            if (DateTime.TryParse(cpHolStartMM13.PresentValue + "/" + cpHolStartDD13.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol13))
             {
                 Hol13Date = hol13;
             }
 
-            if (DateTime.TryParse(cpHolStartMM14.PresentValue + "/" + cpHolStartDD14.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol14))
+            if (DateTime.TryParse(cpHolStartMM14.PresentValue + "/" + cpHolStartDD14.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol14))
             {
                 Hol14Date = hol14;
             }
 
-            if (DateTime.TryParse(cpHolStartMM15.PresentValue + "/" + cpHolStartDD15.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol15))
+            if (DateTime.TryParse(cpHolStartMM15.PresentValue + "/" + cpHolStartDD15.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol15))
             {
                 Hol15Date = hol15;
             }
 
-            if (DateTime.TryParse(cpHolStartMM16.PresentValue + "/" + cpHolStartDD16.PresentValue + "/" + DateTime.Now.Year.ToString(), out DateTime hol16))
+            if (DateTime.TryParse(cpHolStartMM16.PresentValue + "/" + cpHolStartDD16.PresentValue + "/" + DateTime.Now.Year.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime hol16))
             {
                 Hol16Date = hol16;
             }
