@@ -1750,10 +1750,13 @@ namespace BelroLia.UI.ViewModels
             List<int> gidsToWrite = new List<int>();
             try
             {
-                // If the screen closes before the first read, _netApplicationMode is still null,
-                // and that null becomes the mode value.
-                NetApplMode.PresentValue = _netApplicationMode;
-                gidsToWrite.Add(int.Parse(NetApplMode.Address));
+                // If the screen closes before the first read, _netApplicationMode is still null
+                // and the mode is not written.
+                if (_netApplicationMode != null)
+                {
+                    NetApplMode.PresentValue = _netApplicationMode;
+                    gidsToWrite.Add(int.Parse(NetApplMode.Address));
+                }
                 for (int i = 0; i < _overrideGids.Length; i++)
                 {
                     if (_overrideGids[i] != 0)
