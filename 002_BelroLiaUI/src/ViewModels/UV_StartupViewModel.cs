@@ -228,8 +228,9 @@ namespace BelroLia.UI.ViewModels
       if (PortNumber != null)
       {
         // The initial reads are only queued when the port is open and the unit is in its
-        // Application state. Otherwise nothing here starts a read. OnConnected later reads only
-        // the config points, and polling starts from a ReadDone that matches this screen.
+        // Application state. Otherwise nothing here starts a read. OnConnected later reads the
+        // config points, then the status points on a first load, and polling starts from a
+        // ReadDone that matches this screen.
         if (_commsDataService.IsConnected(PortNumber) && _deviceDataService.GetDeviceState() == DeviceState.Application)
         {
           // The config/mode read runs first and the status read follows once it completes. Their
@@ -858,13 +859,19 @@ namespace BelroLia.UI.ViewModels
     }
 
     /// <summary>
-    /// On a verified device, only the mode and config points are read again, not the status list.
+    /// On a verified device, the mode and config points are read again; on a first load the status
+    /// read follows so that polling starts.
     /// </summary>
     private async void OnConnected(DeviceVerifiedEventArgs args)
     {
       if (_commsDataService.IsConnected(args.PortNumber))
       {
+        bool firstLoad = !_viewLoaded;
         await _usbSerialComms.ReadNumericValueAsync(_gidPointsToReadOnce.ToArray(), false, GetType().Name);
+        if (firstLoad)
+        {
+          await _usbSerialComms.ReadNumericValueAsync(_statusGids.ToArray(), false, GetType().Name);
+        }
       }
     }
 
@@ -907,7 +914,16 @@ namespace BelroLia.UI.ViewModels
           // LoadOverrideData, the saved value would be "4" and the original mode would be lost.
           _netApplicationMode = NetApplMode.PresentValue;
           LoadOverrideData();
+          RaiseOverrideCanExecuteChanged();
         }
+      }
+    }
+
+    private void RaiseOverrideCanExecuteChanged()
+    {
+      foreach (var command in new[] { BO1_Command, BO2_Command, BO3_Command, BO4_Command, BO5_Command, BO6_Command, BO7_Command, BO8_Command, BO9_Command, BO10_Command, BO11_Command, BO12_Command, BO13_Command, BO14_Command })
+      {
+        (command as DelegateCommand)?.RaiseCanExecuteChanged();
       }
     }
 
