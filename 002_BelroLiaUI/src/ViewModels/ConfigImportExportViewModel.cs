@@ -259,9 +259,16 @@ namespace BelroLia.UI.ViewModels
                         // ShutdownUnit returns false on a 600 second timeout or lost connection,
                         // and the restore is then abandoned.
                         commandChanged = true;
-                        if (await ShutdownUnit(_shutdownGID, _msmAddress, MachineOffState, CommandOffState, _alarmOffState))
+                        try
                         {
-                            unitStateOk = true;
+                            if (await ShutdownUnit(_shutdownGID, _msmAddress, MachineOffState, CommandOffState, _alarmOffState))
+                            {
+                                unitStateOk = true;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Utilities.AddLogMessage("ShutdownUnit failed: " + ex.Message, MessageIcon.Error);
                         }
                         IsBusy = false;
                         _eventAggregator.GetEvent<CfgSaveRestore>().Publish(new() { InProgress = false, Complete = true });

@@ -769,7 +769,16 @@ namespace BelroLia.UI.ViewModels
             // 0, the parameters are written straight away.
             if (unitState != 0 && command != 0)
             {
-                bool check = await ShutdownUnit(_offStateIndex, unitState, command, _offCmdIndex, _alarmOffIdx, estop, shutdownovrd, subState);
+                bool check;
+                try
+                {
+                    check = await ShutdownUnit(_offStateIndex, unitState, command, _offCmdIndex, _alarmOffIdx, estop, shutdownovrd, subState);
+                }
+                catch (Exception ex)
+                {
+                    Utilities.AddLogMessage("ShutdownUnit failed: " + ex.Message, MessageIcon.Error);
+                    check = false;
+                }
                 if (check == true)
                 {
                     await SaveParameters();

@@ -333,9 +333,16 @@ namespace BelroLia.UI.ViewModels
             IsBusy = true;
 
             // Shutdown unit
-            if (await ShutdownUnit(_offStateIndex, _msmAddress, _shutdownGID, _offCmdIndex, _alarmOffIdx, estop, _estopGID, _subStateAddress, _readGids))
+            try
             {
-                unitStateOk = true;
+                if (await ShutdownUnit(_offStateIndex, _msmAddress, _shutdownGID, _offCmdIndex, _alarmOffIdx, estop, _estopGID, _subStateAddress, _readGids))
+                {
+                    unitStateOk = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                Utilities.AddLogMessage("ShutdownUnit failed: " + ex.Message, MessageIcon.Error);
             }
 
             IsBusy = false;

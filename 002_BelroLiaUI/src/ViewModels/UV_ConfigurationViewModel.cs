@@ -2059,7 +2059,16 @@ namespace BelroLia.UI.ViewModels
             // and the save is silently skipped.
             if (_activePoints.ContainsKey("UNITSTATE") && _activePoints.ContainsKey("KEYPADUNITCMD") && _activePoints.ContainsKey("SHUTDOWNOVRD"))
             {
-                bool success = await ShutdownUnit(_offStateIndex, _activePoints["UNITSTATE"], _activePoints["KEYPADUNITCMD"], _offCmdIndex, _alarmOffIdx, estop, _activePoints["SHUTDOWNOVRD"]);
+                bool success;
+                try
+                {
+                    success = await ShutdownUnit(_offStateIndex, _activePoints["UNITSTATE"], _activePoints["KEYPADUNITCMD"], _offCmdIndex, _alarmOffIdx, estop, _activePoints["SHUTDOWNOVRD"]);
+                }
+                catch (Exception ex)
+                {
+                    Utilities.AddLogMessage("ShutdownUnit failed: " + ex.Message, MessageIcon.Error);
+                    success = false;
+                }
 
                 // The parameters are saved only after the unit reports Off or Off Alarm within the
                 // time limit while still connected.
