@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace BelroLia.DataAccess.Comms
 {
     /// <summary>
-    /// Per-port state is keyed by port number such as "COM3", while GetPortNumber looks up by full
+    /// Per-port state is keyed by port number such as "COM3", while GetPortDetail looks up by full
     /// caption.
     /// </summary>
     public interface  ISerialCommsRepository
@@ -14,7 +14,7 @@ namespace BelroLia.DataAccess.Comms
         /// <summary>
         /// Takes the full caption and returns the matching port, or null if none.
         /// </summary>
-        SerialCommPort GetPortNumber(string name);
+        SerialCommPort GetPortDetail(string name);
         void SetConnectionStatus(string portNumber, bool connected);
         bool GetConnectionStatus(string portNumber);
         void SetRepsonse(string portNumber, bool response);

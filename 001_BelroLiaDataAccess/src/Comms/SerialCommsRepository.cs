@@ -34,7 +34,7 @@ namespace BelroLia.DataAccess.Comms
 
         }
 
-        public SerialCommPort GetPortNumber(string name)
+        public SerialCommPort GetPortDetail(string name)
         {
             // Throws if called before any load, because commports is still null.
             if (commports.Count> 0)
@@ -234,13 +234,13 @@ namespace BelroLia.DataAccess.Comms
                 ManagementObjectSearcher search = new ManagementObjectSearcher("root\\CIMV2",
                "SELECT * FROM Win32_PnPEntity");
 
-                var test = new List<ManagementObject>();
+                var entities = new List<ManagementObject>();
                 foreach (ManagementObject mo in search.Get())
                 {
-                    test.Add(mo);
+                    entities.Add(mo);
                 }
 
-                return test.ToArray();
+                return entities.ToArray();
             }
             catch (Exception ex)
             { 

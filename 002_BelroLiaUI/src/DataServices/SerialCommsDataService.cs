@@ -21,7 +21,7 @@ namespace BelroLia.UI.DataServices
 
         public SerialCommPort GetPortDetail(string name)
         {
-            return _serialCommsRepository.GetPortNumber(name);
+            return _serialCommsRepository.GetPortDetail(name);
         }
 
         public bool GetResponse(string portNumber)

@@ -318,9 +318,9 @@ namespace BelroLia.UI.ViewModels
             {
                 if (GidData.Contains(item))
                 {
-                    var tempInt = GidData.GetGid(item);
-                    activeList.Add(item, tempInt);
-                    intList.Add(tempInt);
+                    var gid = GidData.GetGid(item);
+                    activeList.Add(item, gid);
+                    intList.Add(gid);
                 }
             }
 

@@ -43,7 +43,7 @@ namespace BelroLia.UI.ViewModels
         private int _restoreGID;
         private int _saveConfigGID;
         private int _msmAddress;
-        private int _saveToEEPROM;
+        private int _saveParametersGID;
         private int _modelGID;
         private int _machineOffState;
         private int _commandOffState;
@@ -375,17 +375,17 @@ namespace BelroLia.UI.ViewModels
                     }
                     else
                     {
-                        var tstcfg = "Undefined";
+                        var connectedDeviceLabel = "Undefined";
                         switch (_deviceDataService.GetDeviceName())
                         {
                             case DeviceName.Unit_Vent:
-                                tstcfg = "Unit Vent";
+                                connectedDeviceLabel = "Unit Vent";
                                 break;
                             case DeviceName.DOAS_WSHP:
-                                tstcfg = "DOAS WSHP";
+                                connectedDeviceLabel = "DOAS WSHP";
                                 break;
                         }
-                        if (_messageDialogService.ShowYesNoDialog("The selected file, " + Utilities.EndOfString(filename, "\\") + ", does not match the currently connected device, " + tstcfg + "." + Environment.NewLine + "Selecting Yes, will restore the configuration from the file. Selecting No, will cancel the operation." + Environment.NewLine + Environment.NewLine + "Do you want to continue?", "Import File Mismatch", MessageIcon.Question) == MessageDialogResult.Yes)
+                        if (_messageDialogService.ShowYesNoDialog("The selected file, " + Utilities.EndOfString(filename, "\\") + ", does not match the currently connected device, " + connectedDeviceLabel + "." + Environment.NewLine + "Selecting Yes, will restore the configuration from the file. Selecting No, will cancel the operation." + Environment.NewLine + Environment.NewLine + "Do you want to continue?", "Import File Mismatch", MessageIcon.Question) == MessageDialogResult.Yes)
                         {
                             importFile = true;
                         }
@@ -765,11 +765,11 @@ namespace BelroLia.UI.ViewModels
                         }
                     }
                     // Commits the restored values; the controller is told to save its parameters.
-                    if (_saveToEEPROM != 0)
+                    if (_saveParametersGID != 0)
                     {
                         WriteStatus = 0;
-                        _deviceDataService.UpdateValue(_saveToEEPROM.ToString(), "1", ObjectType.Multistate);
-                        await _usbSerialComms.WriteNumericValueAsync(new int[] { _saveToEEPROM }, GetType().Name, false);
+                        _deviceDataService.UpdateValue(_saveParametersGID.ToString(), "1", ObjectType.Multistate);
+                        await _usbSerialComms.WriteNumericValueAsync(new int[] { _saveParametersGID }, GetType().Name, false);
                     }
                     // This wait also runs when there is no save parameters point; WriteStatus is
                     // then left from the last write, so the step passes or fails on that earlier
@@ -1199,7 +1199,7 @@ namespace BelroLia.UI.ViewModels
             _restoreGID = _activePoints.ContainsKey("GETCONFIGSELECT") ? _activePoints["GETCONFIGSELECT"] : 0;
             _saveConfigGID = _activePoints.ContainsKey("SAVECONFIGSELECT") ? _activePoints["SAVECONFIGSELECT"] : 0;
             _msmAddress = _activePoints.ContainsKey("UNITSTATE") ? _activePoints["UNITSTATE"] : 0;
-            _saveToEEPROM = _activePoints.ContainsKey("SAVEPARAMETERS") ? _activePoints["SAVEPARAMETERS"] : 0;
+            _saveParametersGID = _activePoints.ContainsKey("SAVEPARAMETERS") ? _activePoints["SAVEPARAMETERS"] : 0;
             _modelGID = _activePoints.ContainsKey("MODELNAME") ? _activePoints["MODELNAME"] : 0;
             // The state names "Off", "Off Alarm" and "Auto" must match the controller's state text
             // exactly, or the index comes back -1.

@@ -797,7 +797,7 @@ namespace BelroLia.UI.ViewModels
         /// state-list indexes. The command switch is sent first, then the method waits for the unit
         /// to report an off state.
         /// </summary>
-        private async Task<bool> ShutdownUnit(int offState, int stateGID, int sysCmdGID, int value, int alarmOffState, bool eStop, int estopGID, int subStateGID)
+        private async Task<bool> ShutdownUnit(int offState, int stateGID, int sysCmdGID, int offCmdIndex, int alarmOffState, bool eStop, int estopGID, int subStateGID)
         {
             MultistateObj currentState = _deviceDataService.GetMultistateObj(stateGID.ToString());
             // _count is static, so the elapsed time is shared by every instance and is reset at
@@ -839,7 +839,7 @@ namespace BelroLia.UI.ViewModels
                 // ResetSysCommand can put it back after the save.
                 Utilities.SavedState = int.Parse(_deviceDataService.GetMultistatePV(sysCmdGID.ToString()));
                 _cmdShutdown = true;
-                _deviceDataService.UpdateValue(sysCmdGID.ToString(), value.ToString(), ObjectType.Multistate);
+                _deviceDataService.UpdateValue(sysCmdGID.ToString(), offCmdIndex.ToString(), ObjectType.Multistate);
                 await _usbSerialComms.WriteNumericValueAsync(new int[] { sysCmdGID }, this.GetType().Name, false);
             }
 

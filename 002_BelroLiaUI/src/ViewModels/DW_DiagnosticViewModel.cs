@@ -2612,14 +2612,14 @@ namespace BelroLia.UI.ViewModels
             int unitVacuumMode = _activePoints.ContainsKey("UNITSTATE") ? _deviceDataService.GetMultistateObj(_activePoints["UNITSTATE"].ToString()).States.IndexOf("Vacuum Mode") : -1;
 
             // KEYPADUNITCMD is likewise reduced to the index of its "Off" label.
-            int keypadUnitCmd = _activePoints.ContainsKey("KEYPADUNITCMD") ? _deviceDataService.GetMultistateObj(_activePoints["KEYPADUNITCMD"].ToString()).States.IndexOf("Off") : -1;
+            int keypadCmdOffIndex = _activePoints.ContainsKey("KEYPADUNITCMD") ? _deviceDataService.GetMultistateObj(_activePoints["KEYPADUNITCMD"].ToString()).States.IndexOf("Off") : -1;
 
             if (_activePoints.ContainsKey("UNITSTATE") && _activePoints.ContainsKey("KEYPADUNITCMD") && VacuumModeEnable != null)
             {
                 // Because && binds tighter than ||, this reads as: the unit is in none of the
                 // three off states, or the keypad command is anything other than Off.
                 if ((machineState != machineStateOff) && (machineState != unitAlarmOff) && (machineState != unitVacuumMode) ||
-                    int.Parse(_deviceDataService.GetMultistatePV(_activePoints["KEYPADUNITCMD"].ToString())) != keypadUnitCmd)
+                    int.Parse(_deviceDataService.GetMultistatePV(_activePoints["KEYPADUNITCMD"].ToString())) != keypadCmdOffIndex)
                 {
                     // If the UI already sees that the VacuumMode point is visible, we need to refresh the Multistate UI to show as readonly
                     if (VacuumModeEnable.PresentValue == "1")

@@ -54,9 +54,9 @@ namespace BelroLia.UI.ViewModels
         /// step resets the counter it uses before its loop.
         /// </summary>
         private static int _count;
-        private static int _fileSize;
+        private static int _bytesRemaining;
         private static byte[] _fileBytes;
-        private static int _sentBytes;
+        private static int _blockSize;
         private static int _fileBytesPtr;
         private static int _sentBlocks;
         private static int _totalBlocks;
@@ -74,7 +74,7 @@ namespace BelroLia.UI.ViewModels
         private int _currentState;
         private int _subStateAddress;
         private int[] _readGids;
-        private string _filename;
+        private string _shortFileName;
         private bool _isBusy;
 
         public bool IsBusy
@@ -232,17 +232,17 @@ namespace BelroLia.UI.ViewModels
 
         private async Task DownloadApplicationMT2205()
         {
-            DeviceName deviceDsp = _deviceDataService.GetDeviceName();
+            DeviceName deviceName = _deviceDataService.GetDeviceName();
 
             try
             {
                 // With no backslash, LastIndexOf returns -1 and Substring(0) keeps the whole name.
                 int i = FileName.LastIndexOf('\\');
-                _filename = FileName.Substring(i + 1);
+                _shortFileName = FileName.Substring(i + 1);
 
-                if (_filename.EndsWith(".bin"))
+                if (_shortFileName.EndsWith(".bin"))
                 {
-                    if (_messageDialogService.ShowYesNoDialog("Are you sure you want to download " + _filename, "Verify Download", MessageIcon.Question) == MessageDialogResult.Yes)
+                    if (_messageDialogService.ShowYesNoDialog("Are you sure you want to download " + _shortFileName, "Verify Download", MessageIcon.Question) == MessageDialogResult.Yes)
                     {
                         if (_deviceDataService.GetDeviceState() == DeviceState.Application &&  _msmAddress != 0 && _shutdownGID != 0 && !MainViewModel.unsupVersionFlag)
                         {
@@ -275,7 +275,7 @@ namespace BelroLia.UI.ViewModels
                                 // This unit type asks through an event. The answer comes back in
                                 // OnShutdownMsgResult, which starts the shutdown and then the
                                 // download.
-                                if (deviceDsp == DeviceName.DOAS_WSHP)
+                                if (deviceName == DeviceName.DOAS_WSHP)
                                 {
                                     _eventAggregator.GetEvent<ShowShutdownMsg>().Publish(new ShowShutdownMsgArgs() { saveConfig = false });
                                 }
@@ -517,16 +517,16 @@ namespace BelroLia.UI.ViewModels
 
         private async Task<bool> DownloadApplication()
         {
-            _fileSize = _fileBytes.Length;
+            _bytesRemaining = _fileBytes.Length;
             _fileBytesPtr = 0;
-            _sentBytes = 0;
+            _blockSize = 0;
             _sentBlocks = 1;
             // Round the block count up. For example, 1300 bytes gives 2 full blocks plus 1
             // partial, so 3 blocks.
-            _totalBlocks = _fileSize % 512 > 0 ? (_fileSize / 512) + 1 : _fileSize / 512;
+            _totalBlocks = _bytesRemaining % 512 > 0 ? (_bytesRemaining / 512) + 1 : _bytesRemaining / 512;
             _seq = 0;
 
-            while (_fileSize > 0)
+            while (_bytesRemaining > 0)
             {
                 // _sentBlocks starts at 1, so the text names the block being sent. For example,
                 // block 2 of 3 shows 66%.
@@ -534,21 +534,21 @@ namespace BelroLia.UI.ViewModels
                            Environment.NewLine + _sentBlocks + " of " + _totalBlocks + " blocks, " + ((_sentBlocks * 100) / _totalBlocks) + "% complete";
 
                 // Size of the next block
-                if (_fileSize > 512)
+                if (_bytesRemaining > 512)
                 {
-                    _sentBytes = 512;
+                    _blockSize = 512;
                 }
                 else
                 {
-                    _sentBytes = _fileSize;
+                    _blockSize = _bytesRemaining;
                 }
 
                 // Send block to controller
-                byte[] temp = new byte[_sentBytes];
+                byte[] block = new byte[_blockSize];
 
                 // Copy the next slice, starting at _fileBytesPtr, into a buffer exactly as long as
                 // this block.
-                Array.Copy(_fileBytes, _fileBytesPtr, temp, 0, _sentBytes);
+                Array.Copy(_fileBytes, _fileBytesPtr, block, 0, _blockSize);
 
                 _count = 0;
 
@@ -559,7 +559,7 @@ namespace BelroLia.UI.ViewModels
                     _commsDataService.SetResponse(PortNumber, false);
                 }
 
-                await _usbSerialComms.DownloadBlocksAsync(temp, (byte)_seq);
+                await _usbSerialComms.DownloadBlocksAsync(block, (byte)_seq);
 
                 // Wait up to 200 × 50 ms = 10 s per block. The wait also stops early if the port
                 // disconnects.
@@ -574,9 +574,9 @@ namespace BelroLia.UI.ViewModels
                 if (_count < 200 && PortNumber != null && _commsDataService.IsConnected(PortNumber))
                 {
                     _sentBlocks++;
-                    _fileBytesPtr += _sentBytes;
+                    _fileBytesPtr += _blockSize;
                     // The last block sets the remaining size to 0, which ends the loop.
-                    _fileSize = _fileSize > 512 ? _fileSize - 512 : 000;
+                    _bytesRemaining = _bytesRemaining > 512 ? _bytesRemaining - 512 : 000;
                     // The sequence number wraps from 255 back to 0, so it always fits the byte
                     // cast. For example, the 257th block is sent with sequence 0.
                     _seq = (_seq += 1) > 255 ? 0 : _seq;
@@ -637,7 +637,7 @@ namespace BelroLia.UI.ViewModels
 
         #region Shutdown Unit
 
-        private async Task<bool> ShutdownUnit(int offState, int stateGID, int shutdownGID, int value, int alarmOffState, bool eStop, int estopGID, int subStateGID, int[] readGids)
+        private async Task<bool> ShutdownUnit(int offState, int stateGID, int shutdownGID, int offCmdIndex, int alarmOffState, bool eStop, int estopGID, int subStateGID, int[] readGids)
         {
             MultistateObj currentState = _deviceDataService.GetMultistateObj(stateGID.ToString());
             _count = 0;
@@ -682,7 +682,7 @@ namespace BelroLia.UI.ViewModels
                     // Save the current keypad command first, so CheckForShutdownCmd can put it
                     // back if the download fails.
                     Utilities.SavedState = int.Parse(_deviceDataService.GetMultistatePV(shutdownGID.ToString()));
-                    _deviceDataService.UpdateValue(shutdownGID.ToString(), value.ToString(), ObjectType.Multistate);
+                    _deviceDataService.UpdateValue(shutdownGID.ToString(), offCmdIndex.ToString(), ObjectType.Multistate);
                     await _usbSerialComms.WriteNumericValueAsync(new[] { shutdownGID }, GetType().Name, false);
                 }
 

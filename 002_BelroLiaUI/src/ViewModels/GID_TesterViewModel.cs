@@ -1954,8 +1954,8 @@ namespace BelroLia.UI.ViewModels
                                 // integer.
                                 if (GID_1 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_1, 1, GetType().Name);
                                     }
@@ -2077,8 +2077,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_2 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_2, 1, GetType().Name);
                                     }
@@ -2193,8 +2193,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_3 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_3, 1, GetType().Name);
                                     }
@@ -2309,8 +2309,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_4 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_4, 1, GetType().Name);
                                     }
@@ -2425,8 +2425,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_5 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_5, 1, GetType().Name);
                                     }
@@ -2542,8 +2542,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_6 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_6, 1, GetType().Name);
                                     }
@@ -2659,8 +2659,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_7 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_7, 1, GetType().Name);
                                     }
@@ -2776,8 +2776,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_8 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_8, 1, GetType().Name);
                                     }
@@ -2892,8 +2892,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_9 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_9, 1, GetType().Name);
                                     }
@@ -3008,8 +3008,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_10 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_10, 1, GetType().Name);
                                     }
@@ -3124,8 +3124,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_11 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_11, 1, GetType().Name);
                                     }
@@ -3240,8 +3240,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_12 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_12, 1, GetType().Name);
                                     }
@@ -3356,8 +3356,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_13 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_13, 1, GetType().Name);
                                     }
@@ -3472,8 +3472,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_14 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_14, 1, GetType().Name);
                                     }
@@ -3589,8 +3589,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_15 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_15, 1, GetType().Name);
                                     }
@@ -3705,8 +3705,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_16 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_16, 1, GetType().Name);
                                     }
@@ -3821,8 +3821,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_17 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_17, 1, GetType().Name);
                                     }
@@ -3938,8 +3938,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_18 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_18, 1, GetType().Name);
                                     }
@@ -4054,8 +4054,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_19 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_19, 1, GetType().Name);
                                     }
@@ -4172,8 +4172,8 @@ namespace BelroLia.UI.ViewModels
                                 _readCount = numericCount + (_stringPoints.Count-1);
                                 if (GID_20 == _actvAlarmsGID)
                                 {
-                                    int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                                    if (checkVal > 0)
+                                    int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                                    if (activeAlarmCount > 0)
                                     {
                                         await _usbSerialComms.GetGIDAsync(GID_20, 1, GetType().Name);
                                     }
@@ -4265,7 +4265,7 @@ namespace BelroLia.UI.ViewModels
                 {
                     bool validValue = false;
                     bool outOfRange = false;
-                    AnalogObj temp = (AnalogObj)val;
+                    AnalogObj analogPoint = (AnalogObj)val;
                     // The data type decides how the text is parsed and compared with MinValue and
                     // MaxValue. For any other data type, validValue stays false and the user is
                     // told the value is invalid.
@@ -4279,10 +4279,10 @@ namespace BelroLia.UI.ViewModels
                                 // Bounds are inclusive. A value outside them is still accepted if
                                 // it equals the point's DefaultValue. Example: with Min 10, Max 50
                                 // and Default 0, both 0 and 30 are written and 60 is rejected.
-                                if (float.Parse(WriteValue) > float.Parse(temp.MaxValue) ||
-                                    float.Parse(WriteValue) < float.Parse(temp.MinValue))
+                                if (float.Parse(WriteValue) > float.Parse(analogPoint.MaxValue) ||
+                                    float.Parse(WriteValue) < float.Parse(analogPoint.MinValue))
                                 {
-                                    if (float.Parse(WriteValue) != float.Parse(temp.DefaultValue))
+                                    if (float.Parse(WriteValue) != float.Parse(analogPoint.DefaultValue))
                                     {
                                         outOfRange = true;
                                     }
@@ -4305,10 +4305,10 @@ namespace BelroLia.UI.ViewModels
                             {
                                 // int.Parse throws if MinValue, MaxValue or DefaultValue is not an
                                 // integer.
-                                if (int.Parse(WriteValue) > int.Parse(temp.MaxValue) ||
-                                    int.Parse(WriteValue) < int.Parse(temp.MinValue))
+                                if (int.Parse(WriteValue) > int.Parse(analogPoint.MaxValue) ||
+                                    int.Parse(WriteValue) < int.Parse(analogPoint.MinValue))
                                 {
-                                    if (int.Parse(WriteValue) != int.Parse(temp.DefaultValue))
+                                    if (int.Parse(WriteValue) != int.Parse(analogPoint.DefaultValue))
                                     {
                                         outOfRange = true;
                                     }
@@ -4328,10 +4328,10 @@ namespace BelroLia.UI.ViewModels
                             {
                                 // uint parsing rejects negative input as invalid, not as out of
                                 // range.
-                                if (uint.Parse(WriteValue) > uint.Parse(temp.MaxValue) ||
-                                    uint.Parse(WriteValue) < uint.Parse(temp.MinValue))
+                                if (uint.Parse(WriteValue) > uint.Parse(analogPoint.MaxValue) ||
+                                    uint.Parse(WriteValue) < uint.Parse(analogPoint.MinValue))
                                 {
-                                    if (uint.Parse(WriteValue) != uint.Parse(temp.DefaultValue))
+                                    if (uint.Parse(WriteValue) != uint.Parse(analogPoint.DefaultValue))
                                     {
                                         outOfRange = true;
                                     }
@@ -4833,8 +4833,8 @@ namespace BelroLia.UI.ViewModels
                         // changes the argument used.
                         if (point == _actvAlarmsGID)
                         {                                
-                            int checkVal = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
-                            if (checkVal > 0)
+                            int activeAlarmCount = int.Parse(_deviceDataService.GetAnalogPV(_alarmGID.ToString()));
+                            if (activeAlarmCount > 0)
                             {
                                 await _usbSerialComms.GetGIDAsync(point, 1, GetType().Name);
                             }

@@ -1829,10 +1829,10 @@ namespace BelroLia.UI.ViewModels
         /// a standard format specifier, not a custom one. The year is dropped, because the device
         /// stores only month and day.
         /// </summary>
-        private void ConvertDate(MultistateObj Month, AnalogObj Day, DateTime DateTime)
+        private void ConvertDate(MultistateObj Month, AnalogObj Day, DateTime date)
         {
-            Month.PresentValue = DateTime.ToString("%M", null);
-            Day.PresentValue = DateTime.ToString("%d", null);
+            Month.PresentValue = date.ToString("%M", null);
+            Day.PresentValue = date.ToString("%d", null);
         }
 
         /// <summary>

@@ -217,12 +217,12 @@ namespace BelroLia.UI.ViewModels
 			Utilities.CurrentScreen = GetType().Name;
 
 			// Get the saved expander state from the ExpanderStateService
-			string viewModelName = "NetworkView";
+			string viewKey = "NetworkView";
 
-			_isExpanded1 = App.ExpanderStateService.GetState(viewModelName, "Expander1");
-			_isExpanded2 = App.ExpanderStateService.GetState(viewModelName, "Expander2");
-			_isExpanded3 = App.ExpanderStateService.GetState(viewModelName, "Expander3");
-			_isExpanded4 = App.ExpanderStateService.GetState(viewModelName, "Expander4");
+			_isExpanded1 = App.ExpanderStateService.GetState(viewKey, "Expander1");
+			_isExpanded2 = App.ExpanderStateService.GetState(viewKey, "Expander2");
+			_isExpanded3 = App.ExpanderStateService.GetState(viewKey, "Expander3");
+			_isExpanded4 = App.ExpanderStateService.GetState(viewKey, "Expander4");
 
 
 			_eventAggregator.GetEvent<DeviceVerified>().Subscribe(OnConnected);

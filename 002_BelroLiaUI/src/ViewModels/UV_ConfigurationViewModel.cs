@@ -2088,7 +2088,7 @@ namespace BelroLia.UI.ViewModels
         /// min). It returns true only if the unit stopped before the timeout and the port is still
         /// connected.
         /// </summary>
-        private async Task<bool> ShutdownUnit(int offState, int stateGID, int sysCmdGID, int value, int alarmOffState, bool eStop, int estopGID)
+        private async Task<bool> ShutdownUnit(int offState, int stateGID, int sysCmdGID, int offCmdIndex, int alarmOffState, bool eStop, int estopGID)
         {
             MultistateObj currentState = _deviceDataService.GetMultistateObj(stateGID.ToString());
             _count = 0;
@@ -2102,7 +2102,7 @@ namespace BelroLia.UI.ViewModels
             Utilities.SavedState = int.Parse(_deviceDataService.GetMultistatePV(sysCmdGID.ToString()));
             // The local value is updated first because the write sends the value held in the
             // device data service for that GID.
-            _deviceDataService.UpdateValue(sysCmdGID.ToString(), value.ToString(), ObjectType.Multistate);
+            _deviceDataService.UpdateValue(sysCmdGID.ToString(), offCmdIndex.ToString(), ObjectType.Multistate);
 
             await _usbSerialComms.WriteNumericValueAsync(new int[] { sysCmdGID }, GetType().Name, false, null, false);
 

@@ -342,20 +342,20 @@ namespace BelroLia.UI.ViewModels
 
             Utilities.CurrentScreen = GetType().Name;
 
-            const string assemblyName = "UV_DiagnosticView";
+            const string viewKey = "UV_DiagnosticView";
 
             // The backing fields are set directly, not through the properties. This avoids writing
             // the same state back to ExpanderStateService and raising notifications before the
             // view binds.
-            _isExpanded1 = App.ExpanderStateService.GetState(assemblyName, "Expander1");
-            _isExpanded2 = App.ExpanderStateService.GetState(assemblyName, "Expander2");
-            _isExpanded3 = App.ExpanderStateService.GetState(assemblyName, "Expander3");
-            _isExpanded4 = App.ExpanderStateService.GetState(assemblyName, "Expander4");
-            _isExpanded5 = App.ExpanderStateService.GetState(assemblyName, "Expander5");
-            _isExpanded6 = App.ExpanderStateService.GetState(assemblyName, "Expander6");
-            _isExpanded7 = App.ExpanderStateService.GetState(assemblyName, "Expander7");
-            _isExpanded8 = App.ExpanderStateService.GetState(assemblyName, "Expander8");
-            _isExpanded9 = App.ExpanderStateService.GetState(assemblyName, "Expander9");
+            _isExpanded1 = App.ExpanderStateService.GetState(viewKey, "Expander1");
+            _isExpanded2 = App.ExpanderStateService.GetState(viewKey, "Expander2");
+            _isExpanded3 = App.ExpanderStateService.GetState(viewKey, "Expander3");
+            _isExpanded4 = App.ExpanderStateService.GetState(viewKey, "Expander4");
+            _isExpanded5 = App.ExpanderStateService.GetState(viewKey, "Expander5");
+            _isExpanded6 = App.ExpanderStateService.GetState(viewKey, "Expander6");
+            _isExpanded7 = App.ExpanderStateService.GetState(viewKey, "Expander7");
+            _isExpanded8 = App.ExpanderStateService.GetState(viewKey, "Expander8");
+            _isExpanded9 = App.ExpanderStateService.GetState(viewKey, "Expander9");
 
             _eventAggregator.GetEvent<DeviceVerified>().Subscribe(OnConnected);
             _eventAggregator.GetEvent<PortSelectedEvent>().Subscribe(OnSelectedPortChanged);
@@ -1009,9 +1009,9 @@ namespace BelroLia.UI.ViewModels
         {
             HasErrors = false;
 
-            foreach (var temp in _analogObjList)
+            foreach (var analogObj in _analogObjList)
             {
-                if (temp.HasError)
+                if (analogObj.HasError)
                 {
                     HasErrors = true;
                     break;

@@ -1458,8 +1458,8 @@ namespace BelroLia.UI.ViewModels
         /// <summary>
         /// Event method that deals with changes to the selected port
         /// </summary>
-        /// <param name="portNumber"></param>
-        private void OnSelectedPortChanged(PortSelectedEventArgs portNumber) => PortNumber = portNumber.PortNumber;
+        /// <param name="obj"></param>
+        private void OnSelectedPortChanged(PortSelectedEventArgs obj) => PortNumber = obj.PortNumber;
         /// <summary>
         /// Event method that deals with a completed data read
         /// </summary>

@@ -83,7 +83,7 @@ namespace BelroLia.UI.ViewModels
     /// Read once on connect and at start. These give the unit's current mode and each binary
     /// output's configured function.
     /// </summary>
-    private readonly List<string> _readonce = new List<string>()
+    private readonly List<string> _readOncePointNames = new List<string>()
     {
       "NETWORKAPPLICATIONMODE",
       "BO1_CONFIG",
@@ -106,7 +106,7 @@ namespace BelroLia.UI.ViewModels
     /// Polled about once a second while the screen is open. It includes the BO states and the
     /// analog override points driven by the sliders.
     /// </summary>
-    private readonly List<string> _statusgids = new List<string>()
+    private readonly List<string> _statusPointNames = new List<string>()
     {
       "AIDAT",
       "AIRAT",
@@ -204,8 +204,8 @@ namespace BelroLia.UI.ViewModels
       // All four lists are registered into _activePoints through the same ref. _boConfigToOvrdGid
       // keeps the order of _overrides, which is the index order LoadOverrideData relies on.
       _boConfigToOvrdGid = CreatePointList(_overrides, ref _activePoints);
-      _gidPointsToReadOnce = CreatePointList(_readonce, ref _activePoints);
-      _statusGids = CreatePointList(_statusgids, ref _activePoints);
+      _gidPointsToReadOnce = CreatePointList(_readOncePointNames, ref _activePoints);
+      _statusGids = CreatePointList(_statusPointNames, ref _activePoints);
       // The status points are only registered in _activePoints. ResetSysCommand reads
       // KEYPADUNITCMD from there.
       CreatePointList(_statusPoints, ref _activePoints);

@@ -56,7 +56,7 @@ namespace BelroLia.UI.ViewModels
         /// Points read at connect but left out of the poll, so the LWT sensor setting is only
         /// refreshed when the device is verified.
         /// </summary>
-        private readonly List<string> _gidList2 = new List<string>
+        private readonly List<string> _gidListReadOnce = new List<string>
                                                   {
                                                     "LWTSENSOR"
                                                   };
@@ -148,7 +148,7 @@ namespace BelroLia.UI.ViewModels
             // Both lists fill the shared _activePoints map. LoadObjectData depends on it, so these
             // calls have to run first.
             _gidPointsToRead = CreatePointList(_gidList, ref _activePoints);
-            _gidReadOnce = CreatePointList(_gidList2, ref _activePoints);
+            _gidReadOnce = CreatePointList(_gidListReadOnce, ref _activePoints);
 
             LoadObjectData();
             // This only covers objects the device actually supplied. Placeholders never go into

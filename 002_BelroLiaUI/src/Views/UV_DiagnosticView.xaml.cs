@@ -131,9 +131,9 @@ namespace BelroLia.UI.Views
             // Expanded fires after the sender's IsExpanded is already true, so the sender is
             // excluded. True means another group in this column was already open and the heights
             // must be shared.
-            var allDilatingControlContainers = stackpanel1.Children.OfType<Expander>().Any(ex => ((ex != expander) && ex.IsExpanded));
+            var otherIsExpanded = stackpanel1.Children.OfType<Expander>().Any(ex => ((ex != expander) && ex.IsExpanded));
 
-            if (!allDilatingControlContainers)
+            if (!otherIsExpanded)
             {
                 border1.MaxHeight = 460;
                 border2.MaxHeight = 170;
@@ -164,9 +164,9 @@ namespace BelroLia.UI.Views
         private void Expander_Expanded2(object sender, RoutedEventArgs e)
         {
             var expander = sender as Expander;
-            var allDilatingControlContainers = stackpanel2.Children.OfType<Expander>().Any(ex => ((ex != expander) && ex.IsExpanded));
+            var otherIsExpanded = stackpanel2.Children.OfType<Expander>().Any(ex => ((ex != expander) && ex.IsExpanded));
 
-            if (!allDilatingControlContainers)
+            if (!otherIsExpanded)
             {
                 border4.MaxHeight = 90;
                 border5.MaxHeight = 380;
@@ -193,9 +193,9 @@ namespace BelroLia.UI.Views
         private void Expander_Expanded3(object sender, RoutedEventArgs e)
         {
             var expander = sender as Expander;
-            var allDilatingControlContainers = stackpanel3.Children.OfType<Expander>().Any(ex => ((ex != expander) && ex.IsExpanded));
+            var otherIsExpanded = stackpanel3.Children.OfType<Expander>().Any(ex => ((ex != expander) && ex.IsExpanded));
 
-            if (!allDilatingControlContainers)
+            if (!otherIsExpanded)
             {
                 border7.MaxHeight = 210;
                 border8.MaxHeight = 170;

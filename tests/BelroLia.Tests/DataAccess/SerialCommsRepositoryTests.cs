@@ -20,7 +20,7 @@ namespace BelroLia.Tests.DataAccess
             _repository.SetConnectionStatus("COM3", true);
             _repository.SetRepsonse("COM3", true);
             Assert.False(_repository.GetConnectionStatus("COM3") || _repository.GetResponse("COM3") || _repository.GetConnectionStatus(null));
-            Assert.Null(_repository.GetPortNumber("USB Serial Port (COM3)"));
+            Assert.Null(_repository.GetPortDetail("USB Serial Port (COM3)"));
         }
 
         [Fact]
@@ -36,7 +36,7 @@ namespace BelroLia.Tests.DataAccess
 
             Assert.Equal((true, false), (_repository.GetConnectionStatus("COM3"), _repository.GetResponse("COM3")));
             Assert.Equal((false, true), (_repository.GetConnectionStatus("COM4"), _repository.GetResponse("COM4")));
-            Assert.Equal("COM4", _repository.GetPortNumber("USB Serial Port (COM4)").PortNumber);
+            Assert.Equal("COM4", _repository.GetPortDetail("USB Serial Port (COM4)").PortNumber);
             // A port the scan no longer lists, such as one unplugged since, takes no flag and reads
             // false.
             _repository.SetConnectionStatus("COM9", true);
