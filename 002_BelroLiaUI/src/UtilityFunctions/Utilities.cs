@@ -351,10 +351,10 @@ namespace BelroLia.UI.UtilityFunctions
                 // Reverse ordinal sort so the highest version comes first; works only because the
                 // pattern fixes two digits per field, e.g. 01.10.00 after 01.09.00.
                 Array.Sort(filePaths, (a, b) => b.CompareTo(a));
-                string ver = filePaths[0];
+                string newestFile = filePaths[0];
                 // Takes the text after the last underscore and drops .csv, e.g.
                 // UV_GidTable_01.05.01.csv gives 01.05.01.
-                return ver.Substring(ver.LastIndexOf("_")).Replace("_", "").Replace(".csv", "");
+                return newestFile.Substring(newestFile.LastIndexOf("_")).Replace("_", "").Replace(".csv", "");
             }
             return "";
         }
@@ -390,8 +390,7 @@ namespace BelroLia.UI.UtilityFunctions
                 {
                     // The comparison is exact, so the version must match the file name's
                     // zero-padded form.
-                    var found = filePaths.Where(f => f == filename).FirstOrDefault();
-                    return found;
+                    return filePaths.Where(f => f == filename).FirstOrDefault();
                 }
                 else
                 {
@@ -418,61 +417,61 @@ namespace BelroLia.UI.UtilityFunctions
         /// </summary>
         public static string GetStableUvVersion()
         {
-            string about_version = "";
+            string tableVersion = "";
             if (AppVersion.Contains("01.03"))
             {
-                about_version = "01.03.00";
+                tableVersion = "01.03.00";
             }
             else if (AppVersion.Contains("01.04"))
             {
-                about_version = "01.04.00";
+                tableVersion = "01.04.00";
             }
             else if (AppVersion.Contains("01.05"))
             {
                 if (AppVersion.Contains("01.05.01"))
                 {
-                    about_version = "01.05.01";
+                    tableVersion = "01.05.01";
                 }
                 else
                 {
-                    about_version = "01.05.00";
+                    tableVersion = "01.05.00";
                 }
 
             }
             else if (AppVersion.Contains("01.07"))
             {
-                about_version = "01.07.00";
+                tableVersion = "01.07.00";
             }
             else if (AppVersion.Contains("02.00"))
             {
-                about_version = "02.00.00";
+                tableVersion = "02.00.00";
             }
             else if (AppVersion.Contains("03.00"))
             {
-                about_version = "03.00.00";
+                tableVersion = "03.00.00";
             }
             else
             {
-                about_version = Utilities.GetLatestCsvVersion(DeviceName.Unit_Vent);
+                tableVersion = Utilities.GetLatestCsvVersion(DeviceName.Unit_Vent);
             }
-            return about_version;
+            return tableVersion;
         }
         public static string GetStableDOASVersion()
         {
-            string major_version = "";
+            string tableVersion = "";
             if (AppVersion.Contains("01.00"))
             {
-                major_version = "01.00.00";
+                tableVersion = "01.00.00";
             }
             else if (AppVersion.Contains("01.01"))
             {
-                major_version = "01.01.00";
+                tableVersion = "01.01.00";
             }
             else
             {
-                major_version = Utilities.GetLatestCsvVersion(DeviceName.DOAS_WSHP);
+                tableVersion = Utilities.GetLatestCsvVersion(DeviceName.DOAS_WSHP);
             }
-            return major_version;
+            return tableVersion;
         }
     }
 }

@@ -822,7 +822,7 @@ namespace BelroLia.UI.ViewModels
                 _busy = false;
                 _eventAggregator.GetEvent<CfgSaveRestore>().Publish(new() { InProgress = false, Complete = true });
                 WriteStatus = 0;
-                MessageDialogResult result = _messageDialogService.ShowAlertDialog(ex.Message, "Config Restore Error", MessageIcon.Error);
+                _messageDialogService.ShowAlertDialog(ex.Message, "Config Restore Error", MessageIcon.Error);
                 // Also runs after a failure so a run command this screen changed is put back even
                 // when the import aborts.
                 if (commandChanged)

@@ -2583,8 +2583,7 @@ namespace BelroLia.UI.ViewModels
         {
             // Navigation is done by publishing the Home menu name. The handler that swaps the view
             // is subscribed elsewhere.
-            var ViewModelModelName = new ChangeToolsViewArgs() { ViewModelName = ToolMenu.Home.ToString() };
-            _eventAggregator.GetEvent<ChangeToolsView>().Publish(ViewModelModelName);
+            _eventAggregator.GetEvent<ChangeToolsView>().Publish(new ChangeToolsViewArgs() { ViewModelName = ToolMenu.Home.ToString() });
         }
 
         #endregion

@@ -521,12 +521,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[0].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[0].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[0].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[0] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[0].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[0].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[0] }, GetType().Name, false, null, true);
             }
         }
 
@@ -539,12 +539,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[1].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[1].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[1].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[1] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[1].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[1].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[1] }, GetType().Name, false, null, true);
             }
         }
 
@@ -557,12 +557,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[2].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[2].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[2].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[2] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[2].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[2].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[2] }, GetType().Name, false, null, true);
             }
         }
 
@@ -575,12 +575,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[3].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[3].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[3].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[3] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[3].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[3].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[3] }, GetType().Name, false, null, true);
             }
         }
 
@@ -593,12 +593,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[4].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[4].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[4].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[4] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[4].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[4].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[4] }, GetType().Name, false, null, true);
             }
         }
 
@@ -611,12 +611,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[5].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[5].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[5].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[5] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[5].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[5].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[5] }, GetType().Name, false, null, true);
             }
         }
 
@@ -629,12 +629,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[6].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[6].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[6].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[6] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[6].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[6].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[6] }, GetType().Name, false, null, true);
             }
         }
 
@@ -647,12 +647,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[7].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[7].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[7].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[7] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[7].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[7].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[7] }, GetType().Name, false, null, true);
             }
         }
 
@@ -665,12 +665,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[8].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[8].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[8].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[8] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[8].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[8].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[8] }, GetType().Name, false, null, true);
             }
         }
 
@@ -683,12 +683,12 @@ namespace BelroLia.UI.ViewModels
             if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[9].ToString())) == 1)
             {
                 _deviceDataService.UpdateValue(_overrideGids[9].ToString(), "2", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[9].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[9] }, GetType().Name, false, null, true);
             }
             else
             {
                 _deviceDataService.UpdateValue(_overrideGids[9].ToString(), "1", ObjectType.Multistate);
-                await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[9].ToString()) }, GetType().Name, false, null, true);
+                await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[9] }, GetType().Name, false, null, true);
             }
         }
         /// <summary>
@@ -1670,7 +1670,7 @@ namespace BelroLia.UI.ViewModels
                         // config value is nonzero, whatever that value is.
                         if (int.Parse(BO13_Config.PresentValue) != 0)
                         {
-                            _overrideGids[8] = _boConfigToOvrdGid[int.Parse("13") - 1];
+                            _overrideGids[8] = _boConfigToOvrdGid[13 - 1];
                         }
                         else
                         {

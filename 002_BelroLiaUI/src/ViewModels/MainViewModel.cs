@@ -203,7 +203,7 @@ namespace BelroLia.UI.ViewModels
                 // The "Off" position is looked up by name in the multistate's state list, so the
                 // index follows the loaded point table. A table without "Off" gives -1, which no
                 // present value matches.
-                int offState = (int)_deviceDataService.GetMultistateObj(_modeCmdGid.ToString()).States.IndexOf("Off");
+                int offState = _deviceDataService.GetMultistateObj(_modeCmdGid.ToString()).States.IndexOf("Off");
 
                 // Toggle: if the unit command is not "Off", ask and run the full stop; if it is
                 // already "Off", write the "Auto" index to start it again.
@@ -228,7 +228,7 @@ namespace BelroLia.UI.ViewModels
                 {
                     //change to UV to Normal
                     //loop to off
-                    int autoState = (int)_deviceDataService.GetMultistateObj(_modeCmdGid.ToString()).States.IndexOf("Auto");
+                    int autoState = _deviceDataService.GetMultistateObj(_modeCmdGid.ToString()).States.IndexOf("Auto");
 
                     _deviceDataService.UpdateValue(_modeCmdGid.ToString(), autoState.ToString(), ObjectType.Multistate);
                     CmdOffState = "0";
@@ -250,8 +250,8 @@ namespace BelroLia.UI.ViewModels
             int subStateAddress = _activePoints.ContainsKey("SUBSTATE") ? _activePoints["SUBSTATE"] : 0;
             // IndexOf gives -1 when the table has no "Off" or "Off Alarm" state. A present value
             // never equals -1, so the wait below then only ends on timeout or disconnect.
-            int safeState = (msmAddress != 0) ? (int)_deviceDataService.GetMultistateObj(msmAddress.ToString()).States.IndexOf("Off") : -1;
-            int alarmOffState = (msmAddress != 0) ? (int)_deviceDataService.GetMultistateObj(msmAddress.ToString()).States.IndexOf("Off Alarm") : -1;
+            int safeState = (msmAddress != 0) ? _deviceDataService.GetMultistateObj(msmAddress.ToString()).States.IndexOf("Off") : -1;
+            int alarmOffState = (msmAddress != 0) ? _deviceDataService.GetMultistateObj(msmAddress.ToString()).States.IndexOf("Off Alarm") : -1;
             int count = 0;
 
             if (msmAddress != 0 && shutdownGID != 0)
@@ -321,9 +321,9 @@ namespace BelroLia.UI.ViewModels
             //set control mode to off
             int msmAddress = _activePoints.ContainsKey("UNITSTATE") ? _activePoints["UNITSTATE"] : 0;
             int subStateAddress = _activePoints.ContainsKey("SUBSTATE") ? _activePoints["SUBSTATE"] : 0;
-            int offState = stopGID != 0 ? (int)_deviceDataService.GetMultistateObj(stopGID.ToString()).States.IndexOf("Off") : -1;
-            int safeState = msmAddress != 0 ? (int)_deviceDataService.GetMultistateObj(msmAddress.ToString()).States.IndexOf("Off") : -1;
-            int alarmOffState = msmAddress != 0 ? (int)_deviceDataService.GetMultistateObj(msmAddress.ToString()).States.IndexOf("Off Alarm") : -1;
+            int offState = stopGID != 0 ? _deviceDataService.GetMultistateObj(stopGID.ToString()).States.IndexOf("Off") : -1;
+            int safeState = msmAddress != 0 ? _deviceDataService.GetMultistateObj(msmAddress.ToString()).States.IndexOf("Off") : -1;
+            int alarmOffState = msmAddress != 0 ? _deviceDataService.GetMultistateObj(msmAddress.ToString()).States.IndexOf("Off Alarm") : -1;
             int count = 0;
 
             if (msmAddress != 0 && stopGID != 0)
@@ -729,7 +729,6 @@ namespace BelroLia.UI.ViewModels
 
         private void ExecuteHelpMenuCommand()
         {
-            string port = SelectedPort?.PortNumber;
             ResetViews();
             if (!_configHasChanges)
             {
@@ -1224,7 +1223,7 @@ namespace BelroLia.UI.ViewModels
                 if (_modelSelected != "")
                 {
                     //was selected a screen without a device
-                    if ((string)_modelSelected != _deviceDataService.GetStringPV(_modelGID.ToString()))
+                    if (_modelSelected != _deviceDataService.GetStringPV(_modelGID.ToString()))
                     {
                         _messageDialogService.ShowAlertDialog("The selected device (" + _modelSelected +
                                 ") does not match the connected device (" + _deviceDataService.GetStringPV(_modelGID.ToString()) +
@@ -1478,7 +1477,7 @@ namespace BelroLia.UI.ViewModels
             if (SerialPort != null && _commsDataService.IsConnected(SelectedPort.PortNumber) && _deviceDataService.GetDeviceName() != DeviceName.NULL && model != "")
             {
                 //the device select screen made "initail connection" true but not the expeced model type
-                if ((string)model != _deviceDataService.GetStringPV(_modelGID.ToString()))
+                if (model != _deviceDataService.GetStringPV(_modelGID.ToString()))
                 {
                     _messageDialogService.ShowAlertDialog("The selected device (" + model +
                             ") does not match the connected device (" + _deviceDataService.GetStringPV(_modelGID.ToString()) +

@@ -416,7 +416,6 @@ namespace BelroLia.UI.ViewModels
             {
                 // LoadData method initializes various analog objects and populates them with data from the device.
 
-                AnalogObj analogObject; // Declare a temporary variable to hold analog objects during initialization.
                 // The value "0" matches the string tests in OnReadDone, so a missing second pair
                 // reads as "off".
                 const string defaultPresentValue = "0";
@@ -429,8 +428,7 @@ namespace BelroLia.UI.ViewModels
                 else
                 {
                     // Initialize with default values if the required data point doesn't exist.
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    SunOcc1Hour = analogObject;
+                    SunOcc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // SunOcc1Min analog object initialization.
@@ -441,8 +439,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    SunOcc1Min = analogObject;
+                    SunOcc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // SunOcc2Hour analog object initialization.
@@ -453,8 +450,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    SunOcc2Hour = analogObject;
+                    SunOcc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // SunOcc2Min analog object initialization.
@@ -465,8 +461,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    SunOcc2Min = analogObject;
+                    SunOcc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // SunUnocc1Hour analog object initialization.
@@ -477,8 +472,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    SunUnocc1Hour = analogObject;
+                    SunUnocc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // SunUnocc1Min analog object initialization.
@@ -489,8 +483,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    SunUnocc1Min = analogObject;
+                    SunUnocc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // SunUnocc2Hour analog object initialization.
@@ -501,8 +494,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    SunUnocc2Hour = analogObject;
+                    SunUnocc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // SunUnocc2Min analog object initialization.
@@ -513,8 +505,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    SunUnocc2Min = analogObject;
+                    SunUnocc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // MonOcc1Hour analog object initialization.
@@ -525,8 +516,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    MonOcc1Hour = analogObject;
+                    MonOcc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // MonOcc1Min analog object initialization.
@@ -537,8 +527,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    MonOcc1Min = analogObject;
+                    MonOcc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // MonOcc2Hour analog object initialization.
@@ -549,8 +538,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    MonOcc2Hour = analogObject;
+                    MonOcc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // MonOcc2Min analog object initialization.
@@ -561,8 +549,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    MonOcc2Min = analogObject;
+                    MonOcc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // MonUnocc1Hour analog object initialization.
@@ -573,8 +560,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    MonUnocc1Hour = analogObject;
+                    MonUnocc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // MonUnocc1Min analog object initialization.
@@ -585,8 +571,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    MonUnocc1Min = analogObject;
+                    MonUnocc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // MonUnocc2Hour analog object initialization.
@@ -597,8 +582,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    MonUnocc2Hour = analogObject;
+                    MonUnocc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // MonUnocc2Min analog object initialization.
@@ -609,8 +593,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    MonUnocc2Min = analogObject;
+                    MonUnocc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // TueOcc1Hour analog object initialization.
@@ -621,8 +604,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    TueOcc1Hour = analogObject;
+                    TueOcc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // TueOcc1Min analog object initialization.
@@ -633,8 +615,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    TueOcc1Min = analogObject;
+                    TueOcc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // TueOcc2Hour analog object initialization.
@@ -645,8 +626,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    TueOcc2Hour = analogObject;
+                    TueOcc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // TueOcc2Min analog object initialization.
@@ -657,8 +637,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    TueOcc2Min = analogObject;
+                    TueOcc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // TueUnocc1Hour analog object initialization.
@@ -669,8 +648,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    TueUnocc1Hour = analogObject;
+                    TueUnocc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // TueUnocc1Min analog object initialization.
@@ -681,8 +659,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    TueUnocc1Min = analogObject;
+                    TueUnocc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // TueUnocc2Hour analog object initialization.
@@ -693,8 +670,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    TueUnocc2Hour = analogObject;
+                    TueUnocc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // TueUnocc2Min analog object initialization.
@@ -705,8 +681,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    TueUnocc2Min = analogObject;
+                    TueUnocc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // WedOcc1Hour analog object initialization.
@@ -717,8 +692,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    WedOcc1Hour = analogObject;
+                    WedOcc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // WedOcc1Min analog object initialization.
@@ -729,8 +703,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    WedOcc1Min = analogObject;
+                    WedOcc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // WedOcc2Hour analog object initialization.
@@ -741,8 +714,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    WedOcc2Hour = analogObject;
+                    WedOcc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // WedOcc2Min analog object initialization.
@@ -753,8 +725,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    WedOcc2Min = analogObject;
+                    WedOcc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // WedUnocc1Hour analog object initialization.
@@ -765,8 +736,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    WedUnocc1Hour = analogObject;
+                    WedUnocc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // WedUnocc1Min analog object initialization.
@@ -777,8 +747,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    WedUnocc1Min = analogObject;
+                    WedUnocc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // WedUnocc2Hour analog object initialization.
@@ -789,8 +758,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    WedUnocc2Hour = analogObject;
+                    WedUnocc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // WedUnocc2Min analog object initialization.
@@ -801,8 +769,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    WedUnocc2Min = analogObject;
+                    WedUnocc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // ThuOcc1Hour analog object initialization.
@@ -813,8 +780,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    ThuOcc1Hour = analogObject;
+                    ThuOcc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // ThuOcc1Min analog object initialization.
@@ -825,8 +791,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    ThuOcc1Min = analogObject;
+                    ThuOcc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // ThuOcc2Hour analog object initialization.
@@ -837,8 +802,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    ThuOcc2Hour = analogObject;
+                    ThuOcc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // ThuOcc2Min analog object initialization.
@@ -849,8 +813,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    ThuOcc2Min = analogObject;
+                    ThuOcc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // Repeat the same pattern for ThuUnocc1Hour, ThuUnocc1Min, ThuUnocc2Hour, and ThuUnocc2Min.
@@ -861,8 +824,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    ThuUnocc1Hour = analogObject;
+                    ThuUnocc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 if (_activePoints.ContainsKey("THRUNOCCMIN1"))
@@ -872,8 +834,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    ThuUnocc1Min = analogObject;
+                    ThuUnocc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 if (_activePoints.ContainsKey("THRUNOCCHR2"))
@@ -883,8 +844,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    ThuUnocc2Hour = analogObject;
+                    ThuUnocc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 if (_activePoints.ContainsKey("THRUNOCCMIN2"))
@@ -894,8 +854,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    ThuUnocc2Min = analogObject;
+                    ThuUnocc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // FriOcc1Hour analog object initialization.
@@ -906,8 +865,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    FriOcc1Hour = analogObject;
+                    FriOcc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // FriOcc1Min analog object initialization.
@@ -918,8 +876,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    FriOcc1Min = analogObject;
+                    FriOcc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // FriOcc2Hour analog object initialization.
@@ -930,8 +887,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    FriOcc2Hour = analogObject;
+                    FriOcc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // FriOcc2Min analog object initialization.
@@ -942,8 +898,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    FriOcc2Min = analogObject;
+                    FriOcc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // Repeat the same pattern for FriUnocc1Hour, FriUnocc1Min, FriUnocc2Hour, and FriUnocc2Min.
@@ -954,8 +909,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    FriUnocc1Hour = analogObject;
+                    FriUnocc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 if (_activePoints.ContainsKey("FRIUNOCCMIN1"))
@@ -965,8 +919,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    FriUnocc1Min = analogObject;
+                    FriUnocc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 if (_activePoints.ContainsKey("FRIUNOCCHR2"))
@@ -976,8 +929,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    FriUnocc2Hour = analogObject;
+                    FriUnocc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 if (_activePoints.ContainsKey("FRIUNOCCMIN2"))
@@ -987,8 +939,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    FriUnocc2Min = analogObject;
+                    FriUnocc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // SatOcc1Hour analog object initialization.
@@ -999,8 +950,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    SatOcc1Hour = analogObject;
+                    SatOcc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // SatOcc1Min analog object initialization.
@@ -1011,8 +961,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    SatOcc1Min = analogObject;
+                    SatOcc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // SatOcc2Hour analog object initialization.
@@ -1023,8 +972,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    SatOcc2Hour = analogObject;
+                    SatOcc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // SatOcc2Min analog object initialization.
@@ -1035,8 +983,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    SatOcc2Min = analogObject;
+                    SatOcc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // SatUnocc1Hour analog object initialization.
@@ -1047,8 +994,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    SatUnocc1Hour = analogObject;
+                    SatUnocc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // SatUnocc1Min analog object initialization.
@@ -1059,8 +1005,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    SatUnocc1Min = analogObject;
+                    SatUnocc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // SatUnocc2Hour analog object initialization.
@@ -1071,8 +1016,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    SatUnocc2Hour = analogObject;
+                    SatUnocc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // SatUnocc2Min analog object initialization.
@@ -1083,8 +1027,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    SatUnocc2Min = analogObject;
+                    SatUnocc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // HolOcc1Hour analog object initialization.
@@ -1095,8 +1038,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    HolOcc1Hour = analogObject;
+                    HolOcc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // HolOcc1Min analog object initialization.
@@ -1107,8 +1049,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    HolOcc1Min = analogObject;
+                    HolOcc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // HolOcc2Hour analog object initialization.
@@ -1119,8 +1060,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    HolOcc2Hour = analogObject;
+                    HolOcc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // HolOcc2Min analog object initialization.
@@ -1131,8 +1071,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    HolOcc2Min = analogObject;
+                    HolOcc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // HolUnocc1Hour analog object initialization.
@@ -1143,8 +1082,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    HolUnocc1Hour = analogObject;
+                    HolUnocc1Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // HolUnocc1Min analog object initialization.
@@ -1155,8 +1093,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    HolUnocc1Min = analogObject;
+                    HolUnocc1Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
 
                 // HolUnocc2Hour analog object initialization.
@@ -1167,8 +1104,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
-                    HolUnocc2Hour = analogObject;
+                    HolUnocc2Hour = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "hour", Visibility = false };
                 }
 
                 // HolUnocc2Min analog object initialization.
@@ -1179,8 +1115,7 @@ namespace BelroLia.UI.ViewModels
                 }
                 else
                 {
-                    analogObject = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
-                    HolUnocc2Min = analogObject;
+                    HolUnocc2Min = new AnalogObj { PresentValue = defaultPresentValue, EnglishUnits = "minute", Visibility = false };
                 }
             }
             catch (Exception ex)
@@ -1447,10 +1382,7 @@ namespace BelroLia.UI.ViewModels
             // The string is parsed under en-US so that the "H:m" form is read the same way on any
             // machine. The output of ToShortTimeString follows the current culture. An hour of 24
             // or more, or minutes of 60, make the parse throw.
-            string convertedtime = DateTime.Parse(dataHour.PresentValue + ":" + dataMin.PresentValue, CultureInfo.GetCultureInfo("en-US")).ToShortTimeString();
-            
-
-            return convertedtime;
+            return DateTime.Parse(dataHour.PresentValue + ":" + dataMin.PresentValue, CultureInfo.GetCultureInfo("en-US")).ToShortTimeString();
         }
 
         /// <summary>

@@ -121,7 +121,6 @@ namespace BelroLia.UI.ViewModels
                 if (item.UserName != "Engineer")
                     _userNames.Add(item.UserName);
             }
-            var s = _deviceDataService.GetCurrentUser().UserName;
         }
 
         private bool CanExcuteLogin()
@@ -155,8 +154,7 @@ namespace BelroLia.UI.ViewModels
 
         private bool ValidateLogin()
         {
-            var userIndex = -1;
-            userIndex = _users.FindIndex(x => x.UserName == SelectedUser);
+            var userIndex = _users.FindIndex(x => x.UserName == SelectedUser);
 
             if (userIndex != -1)
             {

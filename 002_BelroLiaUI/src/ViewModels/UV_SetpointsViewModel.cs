@@ -343,12 +343,12 @@ namespace BelroLia.UI.ViewModels
                 {
                     // A constructor cannot await, so the read runs in the background and is not
                     // observed. Its completion comes back through the ReadDone handler.
-                    Task.Run((Func<Task>)(() =>
+                    Task.Run(() =>
                     {
                         // This is the silent initial read. The Refresh command passes true where
                         // this passes false.
                         return _usbSerialComms.ReadNumericValueAsync(_gidPointsToWrite.ToArray(), false, GetType().Name);
-                    }));
+                    });
                 }
             }
         }
@@ -1083,11 +1083,11 @@ namespace BelroLia.UI.ViewModels
                 if (_messageDialogService.ShowYesNoDialog($@"Changes have been made.  Do you wish to save the changes?{Environment.NewLine}",
                         "Save Changes", MessageIcon.Question) == MessageDialogResult.Yes)
                 {
-                    Task.Run((Func<Task>)(() =>
+                    Task.Run(() =>
                     {
                         // The background save passes the same arguments as the Save command.
                         return _usbSerialComms.WriteNumericValueAsync(_gidPointsToWrite.ToArray(), GetType().Name, true, 188, true);
-                    }));
+                    });
                 }
             }
             // This keeps the same order as OnDisconnected: clear HasChanges first, then mark the

@@ -636,12 +636,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[0].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[0].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[0].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[0] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[0].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[0].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[0] }, GetType().Name, false);
       }
     }
 
@@ -652,12 +652,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[1].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[1].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[1].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[1] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[1].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[1].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[1] }, GetType().Name, false);
       }
     }
 
@@ -668,12 +668,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[2].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[2].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[2].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[2] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[2].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[2].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[2] }, GetType().Name, false);
       }
     }
 
@@ -684,12 +684,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[3].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[3].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[3].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[3] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[3].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[3].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[3] }, GetType().Name, false);
       }
     }
 
@@ -700,12 +700,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[4].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[4].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[4].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[4] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[4].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[4].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[4] }, GetType().Name, false);
       }
     }
 
@@ -716,12 +716,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[5].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[5].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[5].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[5] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[5].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[5].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[5] }, GetType().Name, false);
       }
     }
 
@@ -732,12 +732,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[6].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[6].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[6].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[6] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[6].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[6].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[6] }, GetType().Name, false);
       }
     }
 
@@ -748,12 +748,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[7].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[7].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[7].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[7] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[7].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[7].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[7] }, GetType().Name, false);
       }
     }
 
@@ -764,12 +764,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[8].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[8].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[8].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[8] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[8].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[8].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[8] }, GetType().Name, false);
       }
     }
 
@@ -780,12 +780,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[9].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[9].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[9].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[9] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[9].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[9].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[9] }, GetType().Name, false);
       }
     }
 
@@ -796,12 +796,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[10].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[10].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[10].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[10] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[10].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[10].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[10] }, GetType().Name, false);
       }
     }
 
@@ -812,12 +812,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[11].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[11].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[11].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[11] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[11].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[11].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[11] }, GetType().Name, false);
       }
     }
     
@@ -828,12 +828,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[12].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[12].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[12].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[12] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[12].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[12].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[12] }, GetType().Name, false);
       }
     }
 
@@ -844,12 +844,12 @@ namespace BelroLia.UI.ViewModels
       if (int.Parse(_deviceDataService.GetMultistatePV(_overrideGids[13].ToString())) == 1)
       {
         _deviceDataService.UpdateValue(_overrideGids[13].ToString(), "2", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[13].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[13] }, GetType().Name, false);
       }
       else
       {
         _deviceDataService.UpdateValue(_overrideGids[13].ToString(), "1", ObjectType.Multistate);
-        await _usbSerialComms.WriteNumericValueAsync(new int[] { int.Parse(_overrideGids[13].ToString()) }, GetType().Name, false);
+        await _usbSerialComms.WriteNumericValueAsync(new int[] { _overrideGids[13] }, GetType().Name, false);
       }
     }
 

@@ -183,8 +183,6 @@ namespace BelroLia.UI.Views
             // Sets border height according to arguments in stack panel 1
             bool otherExpanded1 = stackpanel1.Children.OfType<Expander>()
                                               .Any(ex => ex != clickedExpander && ex.IsExpanded);
-            bool otherExpanded3 = stackpanel3.Children.OfType<Expander>()
-                                              .Any(ex => ex != clickedExpander && ex.IsExpanded);
             if (!otherExpanded1)
             {
                 border1.MaxHeight = 310;
