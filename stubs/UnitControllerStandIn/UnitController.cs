@@ -67,7 +67,7 @@ namespace BelroLia.Stubs.UnitController
             checksImageCrc = !(byLabel.TryGetValue("MODELNAME", out Point model) && model.Text == "DOAS");
             foreach (int code in alarmCodes ?? new int[0])
             {
-                if (code < 0 || code > 255)
+                if (code < 0 || code > byte.MaxValue)
                 {
                     throw new ArgumentOutOfRangeException(nameof(alarmCodes), code, "An alarm code is one byte (0..255).");
                 }
@@ -365,7 +365,7 @@ namespace BelroLia.Stubs.UnitController
                 }
                 case Command.GetAlarms:
                 {
-                    int n = Math.Min(alarms.Count, 255);
+                    int n = Math.Min(alarms.Count, byte.MaxValue);
                     w.Write(Ack);
                     w.Write((byte)n);
                     for (int i = 0; i < n; i++)
@@ -377,7 +377,7 @@ namespace BelroLia.Stubs.UnitController
                 case Command.GetGID:
                 {
                     int gid = r.U16();
-                    // The option byte is read if present and otherwise not used.
+                    // An option byte after the GID, if sent, is not used.
                     Point p;
                     if (points.TryGetValue(gid, out p) && p.Kind == PointKind.Text)
                     {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace BelroLia.UI.DataServices
 {
     /// <summary>
-    /// Connection and response flags are tracked separately per port, keyed by port name, so a port
+    /// Connection and response flags are tracked separately per port, keyed by port number, so a port
     /// can be marked connected while its response flag is false.
     /// </summary>
     public interface ISerialCommsDataService

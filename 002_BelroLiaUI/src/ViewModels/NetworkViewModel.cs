@@ -1085,7 +1085,7 @@ namespace BelroLia.UI.ViewModels
 					Task.Run(() => _usbSerialComms.SetGIDAsync(gid, ObjectType.String, GetType().Name));
 				}
 
-				Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_numbersToWrite.ToArray(), GetType().Name, true, 188));
+				Task.Run(() => _usbSerialComms.WriteNumericValueAsync(_numbersToWrite.ToArray(), GetType().Name, true, _saveParams));
 			}
 
 			// Clearing the shared counter keeps a stale count from blocking the next instance's
