@@ -40,7 +40,7 @@ namespace BelroLia.UI.Views
             new ParameterGid{ gidName="WLC: Faults", gidParameter="411, 412, 415, 416, 417, 418"}
         };
 
-        private List<ParameterGid> parameterGids2 = new List<ParameterGid>
+        private List<ParameterGid> wlc700ParameterGids = new List<ParameterGid>
         {
             new ParameterGid{ gidName="WLC700: Fan Speed", gidParameter="103,104,105,106,115,116,117,118,119,120,122,123,124,131,132,190,191,192,193,194,285"},
             new ParameterGid{ gidName="WLC700: Set Temperature", gidParameter="121, 122, 123, 135"},
@@ -73,7 +73,7 @@ namespace BelroLia.UI.Views
             else
             {
                 string searchTerm = txtSearch.Text;
-                FilterParameterGids2(searchTerm);
+                FilterWlc700ParameterGids(searchTerm);
             }
         }
 
@@ -93,9 +93,9 @@ namespace BelroLia.UI.Views
             listBox.ItemsSource = newSourceList;
         }
 
-        private void FilterParameterGids2(string searchTerm)
+        private void FilterWlc700ParameterGids(string searchTerm)
         {
-            List<ParameterGidItem> newSourceList = parameterGids2
+            List<ParameterGidItem> newSourceList = wlc700ParameterGids
                 .Where(parameterGid => parameterGid.gidName.ToLower().Contains(searchTerm.ToLower()))
                 .Select((parameterGid, index) => new ParameterGidItem
                 {
