@@ -1907,11 +1907,8 @@ namespace BelroLia.UI.ViewModels
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_1))
                 {
-                    // An analog match is added even if already listed, so pressing Add twice puts
-                    // the ID in _numericPoints twice. In the string and multistate branches of
-                    // this slot, a repeated Add is skipped.
                     _numericPoints.Add(GID_1);
                     dataType = ObjectType.Analog;
                 }
@@ -2030,21 +2027,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_2);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_2))
                         {
-                            // No duplicate check: a repeated Add of the same ID appends it again,
-                            // and that point is then read more than once per round.
                             _stringPoints.Add(GID_2);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_2))
                     {
                         _numericPoints.Add(GID_2);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_2))
                 {
                     _numericPoints.Add(GID_2);
                     dataType = ObjectType.Analog;
@@ -2148,19 +2143,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_3);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_3))
                         {
                             _stringPoints.Add(GID_3);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_3))
                     {
                         _numericPoints.Add(GID_3);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_3))
                 {
                     _numericPoints.Add(GID_3);
                     dataType = ObjectType.Analog;
@@ -2264,19 +2259,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_4);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_4))
                         {
                             _stringPoints.Add(GID_4);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_4))
                     {
                         _numericPoints.Add(GID_4);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_4))
                 {
                     _numericPoints.Add(GID_4);
                     dataType = ObjectType.Analog;
@@ -2380,19 +2375,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_5);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_5))
                         {
                             _stringPoints.Add(GID_5);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_5))
                     {
                         _numericPoints.Add(GID_5);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_5))
                 {
                     _numericPoints.Add(GID_5);
                     dataType = ObjectType.Analog;
@@ -2497,19 +2492,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_6);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_6))
                         {
                             _stringPoints.Add(GID_6);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_6))
                     {
                         _numericPoints.Add(GID_6);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_6))
                 {
                     _numericPoints.Add(GID_6);
                     dataType = ObjectType.Analog;
@@ -2614,19 +2609,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_7);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_7))
                         {
                             _stringPoints.Add(GID_7);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_7))
                     {
                         _numericPoints.Add(GID_7);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_7))
                 {
                     _numericPoints.Add(GID_7);
                     dataType = ObjectType.Analog;
@@ -2731,19 +2726,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_8);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_8))
                         {
                             _stringPoints.Add(GID_8);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_8))
                     {
                         _numericPoints.Add(GID_8);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_8))
                 {
                     _numericPoints.Add(GID_8);
                     dataType = ObjectType.Analog;
@@ -2847,19 +2842,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_9);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_9))
                         {
                             _stringPoints.Add(GID_9);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_9))
                     {
                         _numericPoints.Add(GID_9);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_9))
                 {
                     _numericPoints.Add(GID_9);
                     dataType = ObjectType.Analog;
@@ -2963,19 +2958,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_10);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_10))
                         {
                             _stringPoints.Add(GID_10);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_10))
                     {
                         _numericPoints.Add(GID_10);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_10))
                 {
                     _numericPoints.Add(GID_10);
                     dataType = ObjectType.Analog;
@@ -3079,19 +3074,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_11);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_11))
                         {
                             _stringPoints.Add(GID_11);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_11))
                     {
                         _numericPoints.Add(GID_11);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_11))
                 {
                     _numericPoints.Add(GID_11);
                     dataType = ObjectType.Analog;
@@ -3195,19 +3190,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_12);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_12))
                         {
                             _stringPoints.Add(GID_12);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_12))
                     {
                         _numericPoints.Add(GID_12);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_12))
                 {
                     _numericPoints.Add(GID_12);
                     dataType = ObjectType.Analog;
@@ -3311,19 +3306,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_13);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_13))
                         {
                             _stringPoints.Add(GID_13);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_13))
                     {
                         _numericPoints.Add(GID_13);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_13))
                 {
                     _numericPoints.Add(GID_13);
                     dataType = ObjectType.Analog;
@@ -3427,19 +3422,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_14);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_14))
                         {
                             _stringPoints.Add(GID_14);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_14))
                     {
                         _numericPoints.Add(GID_14);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_14))
                 {
                     _numericPoints.Add(GID_14);
                     dataType = ObjectType.Analog;
@@ -3543,19 +3538,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_15);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_15))
                         {
                             _stringPoints.Add(GID_15);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_15))
                     {
                         _numericPoints.Add(GID_15);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_15))
                 {
                     _numericPoints.Add(GID_15);
                     dataType = ObjectType.Analog;
@@ -3660,19 +3655,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_16);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_16))
                         {
                             _stringPoints.Add(GID_16);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_16))
                     {
                         _numericPoints.Add(GID_16);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_16))
                 {
                     _numericPoints.Add(GID_16);
                     dataType = ObjectType.Analog;
@@ -3776,19 +3771,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_17);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_17))
                         {
                             _stringPoints.Add(GID_17);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_17))
                     {
                         _numericPoints.Add(GID_17);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_17))
                 {
                     _numericPoints.Add(GID_17);
                     dataType = ObjectType.Analog;
@@ -3893,19 +3888,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_18);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_18))
                         {
                             _stringPoints.Add(GID_18);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_18))
                     {
                         _numericPoints.Add(GID_18);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_18))
                 {
                     _numericPoints.Add(GID_18);
                     dataType = ObjectType.Analog;
@@ -4009,19 +4004,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_19);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_19))
                         {
                             _stringPoints.Add(GID_19);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_19))
                     {
                         _numericPoints.Add(GID_19);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_19))
                 {
                     _numericPoints.Add(GID_19);
                     dataType = ObjectType.Analog;
@@ -4126,19 +4121,19 @@ namespace BelroLia.UI.ViewModels
                             ShowGIDNotFoundAlert(GID_20);
 
                         }
-                        else
+                        else if (!_stringPoints.Contains(GID_20))
                         {
                             _stringPoints.Add(GID_20);
                             dataType = ObjectType.String;
                         }
                     }
-                    else
+                    else if (!_numericPoints.Contains(GID_20))
                     {
                         _numericPoints.Add(GID_20);
                         dataType = ObjectType.Multistate;
                     }
                 }
-                else
+                else if (!_numericPoints.Contains(GID_20))
                 {
                     _numericPoints.Add(GID_20);
                     dataType = ObjectType.Analog;
@@ -4633,8 +4628,7 @@ namespace BelroLia.UI.ViewModels
 
         /// <summary>
         /// Writes one ID per line, all numeric points first, then all string points. On reload the
-        /// slots follow this order, not the order they were added in, and an ID listed twice gets
-        /// two slots.
+        /// slots follow this order, not the order they were added in.
         /// </summary>
         private async Task ExportData(string fileName)
         {
@@ -4681,13 +4675,14 @@ namespace BelroLia.UI.ViewModels
                     {
                         string line = await sr.ReadLineAsync();
                         //Add each Gid to tester
-                        
+                        // A blank or non-numeric line reads as 0 and, like a 0 line, leaves its
+                        // slot empty.
+                        int.TryParse(line, out int gid);
+
                         switch (count)
                         {
                             case 0:
-                                // int.Parse throws on a blank or non-numeric line, leaving only
-                                // the slots read so far. A 0 line leaves that slot empty.
-                                GID_1 = int.Parse(line);
+                                GID_1 = gid;
                                 // Add is not awaited. Its lookup and list updates run before its
                                 // first await, so the next line's lookup sees the lists already
                                 // updated.
@@ -4695,97 +4690,97 @@ namespace BelroLia.UI.ViewModels
                                 break;
 
                             case 1:
-                                GID_2 = int.Parse(line);
+                                GID_2 = gid;
                                 ExecuteAddPoint_2();
                                 break;
 
                             case 2:
-                                GID_3 = int.Parse(line);
+                                GID_3 = gid;
                                 ExecuteAddPoint_3();
                                 break;
 
                             case 3:
-                                GID_4 = int.Parse(line);
+                                GID_4 = gid;
                                 ExecuteAddPoint_4();
                                 break;
 
                             case 4:
-                                GID_5 = int.Parse(line);
+                                GID_5 = gid;
                                 ExecuteAddPoint_5();
                                 break;
 
                             case 5:
-                                GID_6 = int.Parse(line);
+                                GID_6 = gid;
                                 ExecuteAddPoint_6();
                                 break;
 
                             case 6:
-                                GID_7 = int.Parse(line);
+                                GID_7 = gid;
                                 ExecuteAddPoint_7();
                                 break;
 
                             case 7:
-                                GID_8 = int.Parse(line);
+                                GID_8 = gid;
                                 ExecuteAddPoint_8();
                                 break;
 
                             case 8:
-                                GID_9 = int.Parse(line);
+                                GID_9 = gid;
                                 ExecuteAddPoint_9();
                                 break;
 
                             case 9:
-                                GID_10 = int.Parse(line);
+                                GID_10 = gid;
                                 ExecuteAddPoint_10();
                                 break;
 
                             case 10:
-                                GID_11 = int.Parse(line);
+                                GID_11 = gid;
                                 ExecuteAddPoint_11();
                                 break;
 
                             case 11:
-                                GID_12 = int.Parse(line);
+                                GID_12 = gid;
                                 ExecuteAddPoint_12();
                                 break;
 
                             case 12:
-                                GID_13 = int.Parse(line);
+                                GID_13 = gid;
                                 ExecuteAddPoint_13();
                                 break;
 
                             case 13:
-                                GID_14 = int.Parse(line);
+                                GID_14 = gid;
                                 ExecuteAddPoint_14();
                                 break;
 
                             case 14:
-                                GID_15 = int.Parse(line);
+                                GID_15 = gid;
                                 ExecuteAddPoint_15();
                                 break;
 
                             case 15:
-                                GID_16 = int.Parse(line);
+                                GID_16 = gid;
                                 ExecuteAddPoint_16();
                                 break;
 
                             case 16:
-                                GID_17 = int.Parse(line);
+                                GID_17 = gid;
                                 ExecuteAddPoint_17();
                                 break;
 
                             case 17:
-                                GID_18 = int.Parse(line);
+                                GID_18 = gid;
                                 ExecuteAddPoint_18();
                                 break;
 
                             case 18:
-                                GID_19 = int.Parse(line);
+                                GID_19 = gid;
                                 ExecuteAddPoint_19();
                                 break;
 
                             case 19:
-                                GID_20 = int.Parse(line);
+                                GID_20 = gid;
                                 ExecuteAddPoint_20();
                                 break;
 
@@ -4826,8 +4821,9 @@ namespace BelroLia.UI.ViewModels
                 if (_stringPoints.Count > 0)
                 {
                     // String points are fetched one at a time and each call is awaited before the
-                    // next. The numeric batch is sent after them.
-                    foreach (var point in _stringPoints)
+                    // next. The numeric batch is sent after them. The loop runs over a copy, so an
+                    // Add or Clear during the round changes the list only for the next tick.
+                    foreach (var point in _stringPoints.ToArray())
                     {
                         // The alarm point is read again for each string, so a change between ticks
                         // changes the argument used.
