@@ -370,6 +370,7 @@ namespace BelroLia.UI.ViewModels
                 if (CRCBytes[0] != _fileBytes[_fileBytes.Length - 2] || CRCBytes[1] != _fileBytes[_fileBytes.Length - 1])
                 {
                     _messageDialogService.ShowAlertDialog("Download ERROR: Failed to CRC Check.", "Download", MessageIcon.Error);
+                    await CheckForShutdownCmd(_shutdownGID);
                     return;
                 }
             }
