@@ -1707,8 +1707,9 @@ namespace BelroLia.UI.ViewModels
 
         /// <summary>
         /// Puts the controller into test mode with one batched write. The mode is set to 4, every
-        /// mapped output override is set to 1, and the three analog overrides are set to 0. Values
-        /// are set locally first because the write sends the cached values for the listed gids.
+        /// mapped output override is set to 1, and each analog override the unit has is set to 0.
+        /// Values are set locally first because the write sends the cached values for the listed
+        /// gids.
         /// </summary>
         private async Task SetOverrideAtStart()
         {
@@ -1726,11 +1727,14 @@ namespace BelroLia.UI.ViewModels
                     }
                 }
                 AO2_Override.PresentValue = "0";
-                gidsToWrite.Add(int.Parse(AO2_Override.Address));
+                if (AO2_Override.Address != null)
+                    gidsToWrite.Add(int.Parse(AO2_Override.Address));
                 AO4_Override.PresentValue = "0";
-                gidsToWrite.Add(int.Parse(AO4_Override.Address));
+                if (AO4_Override.Address != null)
+                    gidsToWrite.Add(int.Parse(AO4_Override.Address));
                 PWM1_Override.PresentValue = "0";
-                gidsToWrite.Add(int.Parse(PWM1_Override.Address));
+                if (PWM1_Override.Address != null)
+                    gidsToWrite.Add(int.Parse(PWM1_Override.Address));
                 // A single write keeps the mode change and the override values together in one
                 // request.
                 await _usbSerialComms.WriteNumericValueAsync(gidsToWrite.ToArray(), GetType().Name, false, null, true);
@@ -1766,11 +1770,14 @@ namespace BelroLia.UI.ViewModels
                     }
                 }
                 AO2_Override.PresentValue = "32767";
-                gidsToWrite.Add(int.Parse(AO2_Override.Address));
+                if (AO2_Override.Address != null)
+                    gidsToWrite.Add(int.Parse(AO2_Override.Address));
                 AO4_Override.PresentValue = "32767";
-                gidsToWrite.Add(int.Parse(AO4_Override.Address));
+                if (AO4_Override.Address != null)
+                    gidsToWrite.Add(int.Parse(AO4_Override.Address));
                 PWM1_Override.PresentValue = "32767";
-                gidsToWrite.Add(int.Parse(PWM1_Override.Address));
+                if (PWM1_Override.Address != null)
+                    gidsToWrite.Add(int.Parse(PWM1_Override.Address));
                 await _usbSerialComms.WriteNumericValueAsync(gidsToWrite.ToArray(), GetType().Name, false, null, true);
             }
             catch (Exception e)

@@ -1799,8 +1799,8 @@ namespace BelroLia.UI.ViewModels
         }
         else
         {
-          // A placeholder has no Address. SetOverrideAtStart and ResetOverrides parse every AO and
-          // PWM address, so a missing point makes their whole batch fail into the catch.
+          // A placeholder has no Address, so SetOverrideAtStart and ResetOverrides leave it out of
+          // their batch.
           AO1_Override = new AnalogObj()
           {
             PresentValue = "0",
@@ -1913,19 +1913,25 @@ namespace BelroLia.UI.ViewModels
         }
       }
 
-     // All six analog and fan override outputs start at 0 when the screen opens.
+     // Each analog and fan override output the unit has starts at 0 when the screen opens.
      AO1_Override.PresentValue = "0";
-     writeGids.Add(int.Parse(AO1_Override.Address));
+     if (AO1_Override.Address != null)
+       writeGids.Add(int.Parse(AO1_Override.Address));
      AO2_Override.PresentValue = "0";
-     writeGids.Add(int.Parse(AO2_Override.Address));
+     if (AO2_Override.Address != null)
+       writeGids.Add(int.Parse(AO2_Override.Address));
      AO3_Override.PresentValue = "0";
-     writeGids.Add(int.Parse(AO3_Override.Address));
+     if (AO3_Override.Address != null)
+       writeGids.Add(int.Parse(AO3_Override.Address));
      AO4_Override.PresentValue = "0";
-     writeGids.Add(int.Parse(AO4_Override.Address));
+     if (AO4_Override.Address != null)
+       writeGids.Add(int.Parse(AO4_Override.Address));
      PWM1_Override.PresentValue = "0";
-     writeGids.Add(int.Parse(PWM1_Override.Address));
+     if (PWM1_Override.Address != null)
+       writeGids.Add(int.Parse(PWM1_Override.Address));
      PWM2_Override.PresentValue = "0";
-     writeGids.Add(int.Parse(PWM2_Override.Address));
+     if (PWM2_Override.Address != null)
+       writeGids.Add(int.Parse(PWM2_Override.Address));
     
       // Every point is sent in one write, so the mode change and all override starts reach the
       // unit together. The write takes only gids, so each value must already sit in the stored
@@ -1968,17 +1974,23 @@ namespace BelroLia.UI.ViewModels
      // 32767 is the value written on exit to each analog and fan override, in place of the 0
      // written on entry.
      AO1_Override.PresentValue = "32767";
-     writeGids.Add(int.Parse(AO1_Override.Address));
+     if (AO1_Override.Address != null)
+       writeGids.Add(int.Parse(AO1_Override.Address));
      AO2_Override.PresentValue = "32767";
-     writeGids.Add(int.Parse(AO2_Override.Address));
+     if (AO2_Override.Address != null)
+       writeGids.Add(int.Parse(AO2_Override.Address));
      AO3_Override.PresentValue = "32767";
-     writeGids.Add(int.Parse(AO3_Override.Address));
+     if (AO3_Override.Address != null)
+       writeGids.Add(int.Parse(AO3_Override.Address));
      AO4_Override.PresentValue = "32767";
-     writeGids.Add(int.Parse(AO4_Override.Address));
+     if (AO4_Override.Address != null)
+       writeGids.Add(int.Parse(AO4_Override.Address));
      PWM1_Override.PresentValue = "32767";
-     writeGids.Add(int.Parse(PWM1_Override.Address));
+     if (PWM1_Override.Address != null)
+       writeGids.Add(int.Parse(PWM1_Override.Address));
      PWM2_Override.PresentValue = "32767";
-     writeGids.Add(int.Parse(PWM2_Override.Address));
+     if (PWM2_Override.Address != null)
+       writeGids.Add(int.Parse(PWM2_Override.Address));
 
       // All restore values go out in a single write, mirroring SetOverrideAtStart.
       await _usbSerialComms.WriteNumericValueAsync(writeGids.ToArray(), GetType().Name, false);
