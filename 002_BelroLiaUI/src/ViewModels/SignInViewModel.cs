@@ -173,12 +173,14 @@ namespace BelroLia.UI.ViewModels
                     ptr = Marshal.SecureStringToBSTR(PasswordSecureString);
                     ptrCompare = Marshal.SecureStringToBSTR(_users[userIndex].Password);
 
-                    var loginPassword = Marshal.PtrToStringBSTR(ptr);
-                    var compare = Marshal.PtrToStringBSTR(ptrCompare);
+                    // The copies are compared one UTF-16 unit at a time, so neither password is
+                    // held in a managed string. Ordinal, case-sensitive comparison; the current
+                    // user changes only on an exact match.
+                    bool match = true;
+                    for (int offset = 0; offset < PasswordSecureString.Length * 2; offset += 2)
+                        match &= Marshal.ReadInt16(ptr, offset) == Marshal.ReadInt16(ptrCompare, offset);
 
-                    // Ordinal, case-sensitive comparison; the current user changes only on an
-                    // exact match.
-                    if (loginPassword.Equals(compare))
+                    if (match)
                     {
                         _deviceDataService.SetCurrentUser(_users[userIndex]);
                         return true;

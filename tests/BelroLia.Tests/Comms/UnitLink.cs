@@ -128,7 +128,7 @@ namespace BelroLia.Tests.Comms
             Directory.Delete(_folder, true);
         }
 
-        private sealed class Dialogs : IMessageDialogService
+        internal sealed class Dialogs : IMessageDialogService
         {
             private readonly List<string> _alerts;
 
