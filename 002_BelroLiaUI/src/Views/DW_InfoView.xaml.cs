@@ -68,13 +68,13 @@ namespace BelroLia.UI.Views
         /// </summary>
         public void pane1Pin_Click(object sender, RoutedEventArgs e)
         {
-            // If the button is collapsed (Unpinned)...
+            // If the button is collapsed (Pinned)...
             if (pane1Button.Visibility == Visibility.Collapsed)
             {
                 // ...unpin the window
                 UndockPane(1);
             }
-            // Otherwise, it's visible (Pinned)...
+            // Otherwise, it's visible (Unpinned)...
             else
             {
                 //...pin the window
@@ -110,8 +110,8 @@ namespace BelroLia.UI.Views
                 //Add column to pin
                 if (!layer0.ColumnDefinitions.Contains(column1CloneForLayer0))
                     layer0.ColumnDefinitions.Add(column1CloneForLayer0);
-                // Calling this twice would add column1CloneForLayer0 a second time, which WPF
-                // rejects since a ColumnDefinition can have only one owner.
+                // The check above keeps a second call from adding column1CloneForLayer0 again,
+                // which WPF rejects since a ColumnDefinition can have only one owner.
                 Utilities.NetworkSetpointsPinned = true;
             }
         }

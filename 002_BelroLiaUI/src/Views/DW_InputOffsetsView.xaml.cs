@@ -43,13 +43,13 @@ namespace BelroLia.UI.Views
         /// </summary>
         public void pane1Pin_Click(object sender, RoutedEventArgs e)
         {
-            // If the button is collapsed (Unpinned)...
+            // If the button is collapsed (Pinned)...
             if (pane1Button.Visibility == Visibility.Collapsed)
             {
                 // ...unpin the window
                 UndockPane(1);
             }
-            // Otherwise, it's visible (Pinned)...
+            // Otherwise, it's visible (Unpinned)...
             else
             {
                 //...pin the window
